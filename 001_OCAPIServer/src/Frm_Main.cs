@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 using System.Timers;
-using ServerLog;
+using static OCAPIServer.ServerLog;
 
 namespace OCAPIServer
 {

@@ -1,31 +1,52 @@
 using System.Collections.Generic;
+using System.Net.Sockets;
 
 namespace OCAPIServer
 {
-  public abstract class ServerBase
-  {
-    private List<ServiceInfo> m_ServiceInfoList = new List<ServiceInfo>();
-    private EInternetProtocol m_Protocol;
+    //ServerProtocolType
+    public enum EInternetProtocol { TCP, UDP }
 
-    public ServerBase(EInternetProtocol protocol)
-    {
-      m_Protocol = protocol;
+    /// <summary>
+    /// General abstract class of an server(trasnport layer) service 
+    /// DipoleServ:  TCP/ port5566
+    /// AlarmServ:   TCP/ port5568
+    /// UpdateServ:  TCP/ port5570
+    /// FileServ:    TCP/ port5572
+    /// DiPAServ:    UDP/ port5566
+    /// DiPAEgress:  UDP/ port5567
+    /// </summary>
+    public abstract class ServerBase
+    {        
+        #region private constructor, members
+        private List<ServiceInfo> m_ServiceInfoList = new List<ServiceInfo>();
+        private EInternetProtocol m_Mode;//(0: TCP mode, 1: UDP mode)
+
+        public ServerBase(EInternetProtocol typeServer)
+        {
+            m_Mode = typeServer;
+        } 
+        #endregion
+
+        #region interface
+        public abstract bool Start();
+        public abstract bool Stop();
+        public EInternetProtocol Mode
+        {
+            get { return m_Mode; }
+        }        
+        #endregion
+
+        /************************Protected**************************/
+        protected bool AddService(ServiceInfo service)
+        {
+            if (m_ServiceInfoList == null) { m_ServiceInfoList = new List<ServiceInfo>(); }
+            m_ServiceInfoList.Add(service);
+            return true;
+        }
+
+        protected List<ServiceInfo> GetServiceInfoList()
+        {
+            return m_ServiceInfoList;
+        }
     }
-
-    public abstract bool Start();
-    public abstract bool Stop();
-
-    /************************Protected**************************/
-    protected bool AddService(ServiceInfo service)
-    {
-      if (m_ServiceInfoList == null) { m_ServiceInfoList = new List<ServiceInfo>(); }
-      m_ServiceInfoList.Add(service);
-      return true;
-    }
-
-    protected List<ServiceInfo> GetServiceInfoList()
-    {
-      return m_ServiceInfoList;
-    }
-  }
 }

@@ -73,6 +73,7 @@ namespace OCAPIServer
             // Initialize new patch
             FileStream wStream = File.Create(m_szServerLogPath);
             wStream.Close();
+            m_nLineCount = 0;
         }
 
         public void WriteLog()
@@ -83,6 +84,22 @@ namespace OCAPIServer
         /// <param name="szMessage">Char pointer Array</param>
         public void LogMsg(string szMessage)
         {
+            lock (this)
+            {
+                // a full file starts a new one, the old ones kept as LogFileInit keeps them
+                if (m_nLineCount >= MAX_LOG_COUNT)
+                {
+                    LogFileInit();
+                }
+                File.AppendAllText(m_szServerLogPath, szMessage + "\r\n");
+                ++m_nLineCount;
+            }
+
+            UILogCallBack uiLog = m_UILogCallBack;
+            if (uiLog != null)
+            {
+                uiLog(szMessage);
+            }
         }
 
     }

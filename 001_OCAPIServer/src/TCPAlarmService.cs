@@ -53,12 +53,12 @@ namespace OCAPIServer
     private void PrepareAlarmPacket(int nEventID, int nParam)
     {
       MMI_Request_OnEventCallParams request_OnEventCall = new MMI_Request_OnEventCallParams();
-      request_OnEventCall.nFuncID = (int)PacketHeadFunctionID.OnEventCall;
+      request_OnEventCall.nFuncID = (int)AlarmCmd.TCPALARM_OnEventCall;
       request_OnEventCall.nEventID = nEventID;
       request_OnEventCall.nParam = nParam;
 
       byte[] sendBytes = StructureToByteArray(request_OnEventCall, Marshal.SizeOf(request_OnEventCall));
-      PreparePackets(sendBytes, (uint)sendBytes.Length, (int)TRANSFER_FORMAT.SERIAL_NUMBER, TCPPacketFlag.TCP_DATA_COMPLETE);
+      PreparePackets(sendBytes, (uint)sendBytes.Length, (ushort)TRANSFER_FORMAT.SERIAL_NUMBER, (uint)TCPPacketFlag.TCP_DATA_COMPLETE);
     }
 
     private void OnAlarmHappened(IntPtr lpParam, int nEventID, int nParam)

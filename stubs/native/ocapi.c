@@ -1,0 +1,97 @@
+/*
+ * Stand-in for the CNC kernel OCAPI.dll (Linux shared object libocapi.so).
+ * OCAPIServer.exe.config maps OCAPI.dll and its ordinals onto these names:
+ *   #402 OCAPILocalInit, #39 NcAdvise, #40 NcUnadvise, #91 KrnlAPI.
+ * The kernel itself is not rebuilt: advised listeners are kept in a table and
+ * OCAPIRaiseEvent (called by tests and tries) hands a CNC event to each of them.
+ */
+#include <pthread.h>
+#include <string.h>
+
+typedef void (*RawCncEventHandler)(void *lpParam, int nEventID, int nParam);
+
+#define MAX_LISTENER 64
+
+static struct { RawCncEventHandler pfn; void *lpParam; } g_Listener[MAX_LISTENER];
+static pthread_mutex_t g_Lock = PTHREAD_MUTEX_INITIALIZER;
+/* local init for config.ini: the stand-in has no config to load */
+void OCAPILocalInit(void)
+{
+}
+
+/* registers a CNC event listener; the cookie is its slot + 1 */
+int NcAdvise(RawCncEventHandler lpfnListener, void *objLink, int *lpdwCookie)
+{
+    int i;
+    pthread_mutex_lock(&g_Lock);
+    for (i = 0; i < MAX_LISTENER; i++) {
+        if (g_Listener[i].pfn == NULL) {
+            g_Listener[i].pfn = lpfnListener;
+            g_Listener[i].lpParam = objLink;
+            *lpdwCookie = i + 1;
+            pthread_mutex_unlock(&g_Lock);
+            return 0;
+        }
+    }
+    pthread_mutex_unlock(&g_Lock);
+    return -1;
+}
+
+int NcUnadvise(int dwCookie)
+{
+    if (dwCookie < 1 || dwCookie > MAX_LISTENER)
+        return -1;
+    pthread_mutex_lock(&g_Lock);
+    g_Listener[dwCookie - 1].pfn = NULL;
+    pthread_mutex_unlock(&g_Lock);
+    return 0;
+}
+
+/* number of advised listeners */
+int OCAPIListenerCount(void)
+{
+    int i, n = 0;
+    pthread_mutex_lock(&g_Lock);
+    for (i = 0; i < MAX_LISTENER; i++)
+        if (g_Listener[i].pfn != NULL)
+            n++;
+    pthread_mutex_unlock(&g_Lock);
+    return n;
+}
+
+/* raises a CNC event: every advised listener is called with it */
+int OCAPIRaiseEvent(int nEventID, int nParam)
+{
+    RawCncEventHandler pfn[MAX_LISTENER];
+    void *lpParam[MAX_LISTENER];
+    int i, n = 0;
+    pthread_mutex_lock(&g_Lock);
+    for (i = 0; i < MAX_LISTENER; i++) {
+        if (g_Listener[i].pfn != NULL) {
+            pfn[n] = g_Listener[i].pfn;
+            lpParam[n++] = g_Listener[i].lpParam;
+        }
+    }
+    pthread_mutex_unlock(&g_Lock);
+    for (i = 0; i < n; i++)
+        pfn[i](lpParam[i], nEventID, nParam);
+    return n;
+}
+
+/*
+ * Kernel call: the output is the input echoed back, the rest of the output
+ * zeroed; the result is 0 (S_OK), or -1 when a size is negative.
+ */
+int KrnlAPI(int dwCode, const unsigned char *pBufferIn, int dwSizeIn, unsigned char *pBufferOut, int dwSizeOut)
+{
+    int n;
+    (void)dwCode;
+    if (dwSizeIn < 0 || dwSizeOut < 0)
+        return -1;
+    n = dwSizeIn < dwSizeOut ? dwSizeIn : dwSizeOut;
+    if (n > 0)
+        memcpy(pBufferOut, pBufferIn, n);
+    if (dwSizeOut > n)
+        memset(pBufferOut + n, 0, dwSizeOut - n);
+    return 0;
+}
