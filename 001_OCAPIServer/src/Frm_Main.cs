@@ -50,6 +50,9 @@ namespace OCAPIServer
 
         private void m_BtnExit_Click(object sender, EventArgs e)
         {
+            // The window is going: the services' last log lines (while the server closes) must not
+            // be invoked onto it.
+            API.UILogEvent -= new UILogCallBack(Log);
             Application.Exit();
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net.Sockets;
 using System.Reflection;
@@ -13,10 +14,131 @@ namespace OCAPIServer.Tests
 {
     public class StartTests
     {
-        [Fact]
-        public void Placeholder()
+        private static readonly string m_szBinDir = Path.GetDirectoryName(typeof(ServerLog).Assembly.Location);
+
+        internal static string NewFolder()
         {
+            string szDir = Path.Combine(Path.GetTempPath(), "ocapi-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(szDir);
+            return szDir;
+        }
+
+        internal static bool WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 200 && !condition(); i++) { Thread.Sleep(50); }
+            return condition();
+        }
+
+        internal static bool CanConnect(int nPort)
+        {
+            try
+            {
+                using (TcpClient client = new TcpClient()) { client.Connect("127.0.0.1", nPort); return true; }
+            }
+            catch (SocketException) { return false; }
+        }
+
+        private static Process Start(string szDir, string szArgs)
+        {
+            ProcessStartInfo info = new ProcessStartInfo(Path.Combine(m_szBinDir, "OCAPIServer"), szArgs);
+            info.WorkingDirectory = szDir;
+            info.UseShellExecute = false;
+            return Process.Start(info);
+        }
+
+        [Fact]
+        public void MainShowsTheStartLinesListensAndTheExitButtonEndsIt()
+        {
+            Environment.CurrentDirectory = NewFolder();
+            Type entry = typeof(ServerLog).Assembly.GetType("OCAPIServer.MainEntry");
+            Form form = (Form)entry.GetField("m_FrmMain", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            MethodInfo main = entry.GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
+            Thread ui = new Thread(() => main.Invoke(null, new object[] { new string[0] }));
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+
+            Control log = form.Controls["m_LogTextBox"];
+            Assert.True(WaitFor(() => log.Text.Contains("Start broadcast listen task to port 8000") && Cnc.PLC.SBit[98] == 1 && form.Visible));
+            foreach (string szLine in new[] { "Northwind", "OpenCNC stand-in Version", "Server start", "port 6666", "port 6668", "port 6670", "port 6672" })
+            {
+                Assert.Contains(szLine, log.Text);
+            }
+            Assert.True(WaitFor(() => CanConnect(6666) && CanConnect(6672)));
+            Assert.False(CanConnect(5566));
+
+            Button exit = (Button)form.Controls["m_BtnExit"];
+            form.Invoke(new Action(exit.PerformClick));
+            Assert.True(ui.Join(20000));
             Assert.Equal(0, Cnc.PLC.SBit[98]);
+            Assert.False(CanConnect(6666));
+            Assert.Contains("all service close done", File.ReadAllText("ServLOG.txt"));
+        }
+
+        [Fact]
+        public void NoUiListensASecondStartExitsAndTheLogIsKeptAtTheNextStart()
+        {
+            string szDir = NewFolder();
+            File.WriteAllText(Path.Combine(szDir, "ServLOG.txt"), "older\r\n");
+            File.WriteAllText(Path.Combine(szDir, "ServLOG_1.txt"), "oldest\r\n");
+            Process first = Start(szDir, "NO_UI");
+            try
+            {
+                Assert.True(WaitFor(() => CanConnect(6670)));
+                string szSecondDir = NewFolder();
+                Process second = Start(szSecondDir, "NO_UI");
+                Assert.True(second.WaitForExit(10000));
+                Assert.False(File.Exists(Path.Combine(szSecondDir, "ServLOG.txt")));
+                Assert.True(CanConnect(6670));
+            }
+            finally
+            {
+                first.Kill();
+                first.WaitForExit();
+            }
+            Assert.Contains("Start listening to port 6670", File.ReadAllText(Path.Combine(szDir, "ServLOG.txt")));
+            Assert.Equal("older\r\n", File.ReadAllText(Path.Combine(szDir, "ServLOG_1.txt")));
+            Assert.Equal("oldest\r\n", File.ReadAllText(Path.Combine(szDir, "ServLOG_2.txt")));
+        }
+
+        [Fact]
+        public void HideTimerHidesTheWindowAndUnhooksTheLog()
+        {
+            Frm_Main form = new Frm_Main();
+            form.Show();
+            form.TriggerHideTimer();
+            Assert.True(WaitFor(() => { Application.DoEvents(); return !form.Visible; }));
+            ServerLog.API.LogMsg("after hide");
+            Assert.DoesNotContain("after hide", form.Controls["m_LogTextBox"].Text);
+            form.Dispose();
+        }
+
+        [Fact]
+        public void LogRotatesAfterMaxLines()
+        {
+            Environment.CurrentDirectory = NewFolder();
+            ServerLog.API.LogFileInit();
+            for (int i = 0; i < 1500; i++) { ServerLog.API.LogMsg("line " + i); }
+            Assert.False(File.Exists("ServLOG_1.txt"));
+            ServerLog.API.LogMsg("next");
+            Assert.Equal(1500, File.ReadAllLines("ServLOG_1.txt").Length);
+            Assert.Equal(new[] { "next" }, File.ReadAllLines("ServLOG.txt"));
+        }
+
+        [Fact]
+        public void ApiPortsOpenOnlyWithTheApiHttpOption()
+        {
+            Cnc.OptionProtect.SetFunctionEnabled((int)EOptionItemName.ApiHttp, true);
+            TCPServer server = new TCPServer();
+            Cnc.OptionProtect.SetFunctionEnabled((int)EOptionItemName.ApiHttp, false);
+            server.Start();
+            try
+            {
+                Assert.True(WaitFor(() => CanConnect(5566) && CanConnect(5572)));
+            }
+            finally
+            {
+                server.Stop();
+            }
         }
     }
 }
