@@ -1,7 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net.Sockets;
+using System.Linq;
+using System.Net.NetworkInformation;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -29,13 +30,9 @@ namespace OCAPIServer.Tests
             return condition();
         }
 
-        internal static bool CanConnect(int nPort)
+        internal static bool Listens(int nPort)
         {
-            try
-            {
-                using (TcpClient client = new TcpClient()) { client.Connect("127.0.0.1", nPort); return true; }
-            }
-            catch (SocketException) { return false; }
+            return IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners().Any(ep => ep.Port == nPort);
         }
 
         private static Process Start(string szDir, string szArgs)
@@ -63,14 +60,14 @@ namespace OCAPIServer.Tests
             {
                 Assert.Contains(szLine, log.Text);
             }
-            Assert.True(WaitFor(() => CanConnect(6666) && CanConnect(6672)));
-            Assert.False(CanConnect(5566));
+            Assert.True(WaitFor(() => Listens(6666) && Listens(6672)));
+            Assert.False(Listens(5566));
 
             Button exit = (Button)form.Controls["m_BtnExit"];
             form.Invoke(new Action(exit.PerformClick));
             Assert.True(ui.Join(20000));
             Assert.Equal(0, Cnc.PLC.SBit[98]);
-            Assert.False(CanConnect(6666));
+            Assert.True(WaitFor(() => !Listens(6666)));
             Assert.Contains("all service close done", File.ReadAllText("ServLOG.txt"));
         }
 
@@ -80,15 +77,16 @@ namespace OCAPIServer.Tests
             string szDir = NewFolder();
             File.WriteAllText(Path.Combine(szDir, "ServLOG.txt"), "older\r\n");
             File.WriteAllText(Path.Combine(szDir, "ServLOG_1.txt"), "oldest\r\n");
+            Assert.True(WaitFor(() => !Listens(6670)));
             Process first = Start(szDir, "NO_UI");
             try
             {
-                Assert.True(WaitFor(() => CanConnect(6670)));
+                Assert.True(WaitFor(() => Listens(6670)));
                 string szSecondDir = NewFolder();
                 Process second = Start(szSecondDir, "NO_UI");
                 Assert.True(second.WaitForExit(10000));
                 Assert.False(File.Exists(Path.Combine(szSecondDir, "ServLOG.txt")));
-                Assert.True(CanConnect(6670));
+                Assert.True(Listens(6670));
             }
             finally
             {
@@ -133,12 +131,13 @@ namespace OCAPIServer.Tests
             server.Start();
             try
             {
-                Assert.True(WaitFor(() => CanConnect(5566) && CanConnect(5572)));
+                Assert.True(WaitFor(() => Listens(5566) && Listens(5572)));
             }
             finally
             {
                 server.Stop();
             }
+            Assert.True(WaitFor(() => !Listens(5566)));
         }
     }
 }
