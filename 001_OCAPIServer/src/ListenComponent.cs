@@ -211,7 +211,6 @@ namespace OCAPIServer
                 ServerLog.API.LogMsg(string.Format("{0} listen routine AcceptCallBack stopped, Message:{1}{2}", 
                     m_ServiceInfo.ServiceName, e.Message, e.StackTrace));
                 Interlocked.Decrement(ref this.m_nCurAcceptNum);
-                Interlocked.Decrement(ref this.m_nCurAcceptNum);
             }        
             
         }

@@ -71,6 +71,28 @@ namespace OCAPIServer
             if (m_ServiceStopEvent != null)
                 m_ServiceStopEvent(this, null);
         }
+
+        /// <summary>
+        /// TCP_KrnlAPI: the input travels in place of pBufferIn, and the reply is
+        /// Krnl_Response_KrnlAPI: hr, then dwSizeOut bytes of output in place of pBufferOut
+        /// </summary>
+        protected override unsafe uint DispatchPacketByFunctionID(uint nFuncID, out byte[] output)
+        {
+            output = null;
+            if (nFuncID == (uint)EFunctionID.TCP_KrnlAPI)
+            {
+                fixed (byte* pBuffer = m_WorkBuffer)
+                {
+                    MMI_Request_KrnlAPI* pRequest = (MMI_Request_KrnlAPI*)pBuffer;
+                    output = new byte[sizeof(int) + pRequest->dwSizeOut];
+                    fixed (byte* pOutput = output)
+                    {
+                        ((Krnl_Response_KrnlAPI*)pOutput)->hr = KrnlAPI(pRequest->dwCode, (byte*)&pRequest->pBufferIn, pRequest->dwSizeIn, pOutput + sizeof(int), pRequest->dwSizeOut);
+                    }
+                }
+            }
+            return (output == null) ? 0 : (uint)output.Length;
+        }
         #endregion        
     }
 }

@@ -17,6 +17,37 @@ namespace OCAPIServer
       m_ServiceName = "Update(5570)";
     }
 
+    /************************************ Protected Methods **************************************/
+    /// <summary>
+    /// TCP_NcRequestUpdate: nLength TDevice travel in place of pBufferIn; the reply is
+    /// Krnl_Response_NcRequestUpdate: hr, nLength, then nLength TDeviceInfo in place of pBufferOut
+    /// </summary>
+    protected override unsafe uint DispatchPacketByFunctionID(uint nFuncID, out byte[] output)
+    {
+      output = null;
+      if (nFuncID == (uint)EFunctionID.TCP_NcRequestUpdate)
+      {
+        BridgeAPIStruct.TDeviceInfo[] deviceInfo = new BridgeAPIStruct.TDeviceInfo[UPDATE_SERVICE_BUF_MAX_SIZE];
+        fixed (byte* pBuffer = m_WorkBuffer)
+        fixed (BridgeAPIStruct.TDeviceInfo* pDeviceInfo = deviceInfo)
+        {
+          MMI_Request_NcRequestUpdate* pRequest = (MMI_Request_NcRequestUpdate*)pBuffer;
+          int nDeviceInfoCount;
+          int hr = ReceiveUpdate((BridgeAPIStruct.TDevice*)&pRequest->pBufferIn, pRequest->nLength, pDeviceInfo, out nDeviceInfoCount);
+          int nInfoSize = nDeviceInfoCount * sizeof(BridgeAPIStruct.TDeviceInfo);
+          output = new byte[2 * sizeof(int) + nInfoSize];
+          fixed (byte* pOutput = output)
+          {
+            Krnl_Response_NcRequestUpdate* pResponse = (Krnl_Response_NcRequestUpdate*)pOutput;
+            pResponse->hr = hr;
+            pResponse->nLength = nDeviceInfoCount;
+            Buffer.MemoryCopy(pDeviceInfo, &pResponse->pBufferOut, nInfoSize, nInfoSize);
+          }
+        }
+      }
+      return (output == null) ? 0 : (uint)output.Length;
+    }
+
     /************************************* Private Methods ***************************************/
     private unsafe int ReceiveUpdate(Calleno.OpenCNC.BridgeAPIStruct.TDevice* pDevice, int nDeviceCount, Calleno.OpenCNC.BridgeAPIStruct.TDeviceInfo* pDeviceInfo, out int nDeviceInfoCount)
     {

@@ -4,9 +4,14 @@
  *   #402 OCAPILocalInit, #39 NcAdvise, #40 NcUnadvise, #91 KrnlAPI.
  * The kernel itself is not rebuilt: advised listeners are kept in a table and
  * OCAPIRaiseEvent (called by tests and tries) hands a CNC event to each of them.
+ * For tries of a started server, the setting CNC_EVENT_FIFO names a named pipe:
+ * each line "nEventID nParam" written to it is raised as a CNC event.
  */
 #include <pthread.h>
+#include <stdio.h>
+#include <stdlib.h>
 #include <string.h>
+#include <sys/stat.h>
 
 typedef void (*RawCncEventHandler)(void *lpParam, int nEventID, int nParam);
 
@@ -14,9 +19,30 @@ typedef void (*RawCncEventHandler)(void *lpParam, int nEventID, int nParam);
 
 static struct { RawCncEventHandler pfn; void *lpParam; } g_Listener[MAX_LISTENER];
 static pthread_mutex_t g_Lock = PTHREAD_MUTEX_INITIALIZER;
-/* local init for config.ini: the stand-in has no config to load */
+int OCAPIRaiseEvent(int nEventID, int nParam);
+
+static void *EventFifoRoutine(void *szPath)
+{
+    int nEventID, nParam;
+    FILE *fp;
+    while ((fp = fopen((const char *)szPath, "r")) != NULL) {
+        while (fscanf(fp, "%d %d", &nEventID, &nParam) == 2)
+            OCAPIRaiseEvent(nEventID, nParam);
+        fclose(fp);
+    }
+    return NULL;
+}
+
+/* local init for config.ini: the stand-in has no config to load; it opens CNC_EVENT_FIFO if set */
 void OCAPILocalInit(void)
 {
+    const char *szPath = getenv("CNC_EVENT_FIFO");
+    pthread_t thread;
+    if (szPath == NULL || *szPath == '\0')
+        return;
+    mkfifo(szPath, 0600);
+    if (pthread_create(&thread, NULL, EventFifoRoutine, (void *)szPath) == 0)
+        pthread_detach(thread);
 }
 
 /* registers a CNC event listener; the cookie is its slot + 1 */
