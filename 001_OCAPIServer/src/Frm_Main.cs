@@ -10,6 +10,9 @@ namespace OCAPIServer
         public Frm_Main()
         {
             InitializeComponent();
+            // The window's handles are made here, on its own thread, so that from the start the services'
+            // threads hand their lines to that thread (InvokeRequired) rather than write them themselves.
+            IntPtr hWnd = Handle, hLogTextBox = m_LogTextBox.Handle;
 
             API.UILogEvent += new UILogCallBack(Log);
         }

@@ -23,6 +23,7 @@ namespace OCAPIServer
         
         private int m_nLineCount = 0;//count number of lines in log file   
         private static ServerLog m_LogObj = null;
+        private readonly object m_LogFileLock = new object();//the log file and the window take one line at a time (the event accessors lock the object itself)
         #endregion
 
         private UILogCallBack m_UILogCallBack = null;
@@ -59,21 +60,24 @@ namespace OCAPIServer
         //Log File Initial
         public void LogFileInit()
         {
-            // backup 
-            if (File.Exists(m_szServerLogPathBak1))//ServLOG_1.txt
+            lock (m_LogFileLock)
             {
-                File.Copy(m_szServerLogPathBak1, m_szServerLogPathBak2, true);
-            }
+                // backup 
+                if (File.Exists(m_szServerLogPathBak1))//ServLOG_1.txt
+                {
+                    File.Copy(m_szServerLogPathBak1, m_szServerLogPathBak2, true);
+                }
 
-            if (File.Exists(m_szServerLogPath))//ServLOG.txt
-            {
-                File.Copy(m_szServerLogPath, m_szServerLogPathBak1, true);
-            }
+                if (File.Exists(m_szServerLogPath))//ServLOG.txt
+                {
+                    File.Copy(m_szServerLogPath, m_szServerLogPathBak1, true);
+                }
             
-            // Initialize new patch
-            FileStream wStream = File.Create(m_szServerLogPath);
-            wStream.Close();
-            m_nLineCount = 0;
+                // Initialize new patch
+                FileStream wStream = File.Create(m_szServerLogPath);
+                wStream.Close();
+                m_nLineCount = 0;
+            }
         }
 
         public void WriteLog()
@@ -84,21 +88,28 @@ namespace OCAPIServer
         /// <param name="szMessage">Char pointer Array</param>
         public void LogMsg(string szMessage)
         {
-            lock (this)
+            lock (m_LogFileLock)
             {
                 // a full file starts a new one, the old ones kept as LogFileInit keeps them
                 if (m_nLineCount >= MAX_LOG_COUNT)
                 {
                     LogFileInit();
                 }
-                File.AppendAllText(m_szServerLogPath, szMessage + "\r\n");
-                ++m_nLineCount;
-            }
+                try
+                {
+                    File.AppendAllText(m_szServerLogPath, szMessage + "\r\n");
+                    ++m_nLineCount;
+                }
+                catch (IOException)
+                {
+                    // a log file that can't be written loses the line but must not stop the service that logs it
+                }
 
-            UILogCallBack uiLog = m_UILogCallBack;
-            if (uiLog != null)
-            {
-                uiLog(szMessage);
+                // one line at a time reaches the window: the services log from their own threads
+                if (m_UILogCallBack != null)
+                {
+                    m_UILogCallBack(szMessage);
+                }
             }
         }
 

@@ -86,8 +86,11 @@ namespace OCAPIServer
             //avoid call back in the closure time
             m_bServerCloseState = true;
 
-            //Services Shut down
-            foreach (KeyValuePair<TCPService, Thread> pair in m_ServiceDictionary)
+            //Services Shut down (on a copy: a service that ended just before the close state was set may still remove itself)
+            m_mutServiceDic.WaitOne();
+            KeyValuePair<TCPService, Thread>[] services = m_ServiceDictionary.ToArray();
+            m_mutServiceDic.ReleaseMutex();
+            foreach (KeyValuePair<TCPService, Thread> pair in services)
             {
                 pair.Key.Shutdown();
                 pair.Value.Join();

@@ -21,12 +21,15 @@ namespace OCAPIServer.Tests
 
         public ServiceTests()
         {
+            Environment.CurrentDirectory = StartTests.NewFolder();
+            ServerLog.API.LogFileInit();
             string szConfig = Path.GetTempFileName();
             File.WriteAllText(szConfig, "<Config><TimeOut>1000</TimeOut></Config>");
             Environment.SetEnvironmentVariable("CNC_CONFIG_FILE", szConfig);
             m_Server = new TCPServer();
             Environment.SetEnvironmentVariable("CNC_CONFIG_FILE", null);
             m_Server.Start();
+            Assert.True(StartTests.WaitFor(() => new[] { 6666, 6668, 6670, 6672 }.All(StartTests.Listens)));
         }
 
         public void Dispose()
@@ -34,20 +37,10 @@ namespace OCAPIServer.Tests
             m_Server.Stop();
         }
 
-        private static bool Until(Func<bool> condition)
-        {
-            for (int i = 0; i < 200; i++)
-            {
-                if (condition()) { return true; }
-                Thread.Sleep(50);
-            }
-            return false;
-        }
-
         private static Socket Connect(int nPort)
         {
             Socket socket = null;
-            Assert.True(Until(() =>
+            Assert.True(StartTests.WaitFor(() =>
             {
                 socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 try { socket.Connect(IPAddress.Loopback, nPort); return true; }
@@ -96,18 +89,11 @@ namespace OCAPIServer.Tests
             return BitConverter.ToInt32(Request(socket, nFuncID, szPath), 0);
         }
 
-        private static string NewFolder()
-        {
-            string szDir = Path.Combine(Path.GetTempPath(), "ocapi-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(szDir, "sub"));
-            return szDir;
-        }
-
         [Fact]
         public void FileIsUploadedListedAndDownloadedByteForByte()
         {
-            string szDir = NewFolder();
-            string szFile = Path.Combine(szDir, "sub", "up.bin");
+            string szDir = StartTests.NewFolder();
+            string szFile = Path.Combine(Directory.CreateDirectory(Path.Combine(szDir, "sub")).FullName, "up.bin");
             File.WriteAllText(szFile, "older and longer than nothing");
             byte[] data = new byte[300000];
             new Random(1).NextBytes(data);
@@ -132,7 +118,7 @@ namespace OCAPIServer.Tests
         [Fact]
         public void FileCommandsAnswerWhetherTheyDidIt()
         {
-            string szDir = NewFolder();
+            string szDir = StartTests.NewFolder();
             string szA = Path.Combine(szDir, "a.txt"), szB = Path.Combine(szDir, "b.txt"), szC = Path.Combine(szDir, "c.txt");
             using (Socket socket = Connect(6672))
             {
@@ -185,7 +171,7 @@ namespace OCAPIServer.Tests
                 Assert.Equal(1, Cnc.PLC.SBit[99]);
                 Assert.Equal(0, socket.Receive(new byte[1]));
             }
-            Assert.True(Until(() => Cnc.PLC.SBit[99] == 0));
+            Assert.True(StartTests.WaitFor(() => Cnc.PLC.SBit[99] == 0));
         }
 
         [Fact]
@@ -194,7 +180,7 @@ namespace OCAPIServer.Tests
             using (Socket first = Connect(6668))
             using (Socket second = Connect(6668))
             {
-                Assert.True(Until(() => OCAPIListenerCount() == 2));
+                Assert.True(StartTests.WaitFor(() => OCAPIListenerCount() == 2));
                 Assert.Equal(2, Cnc.RaiseEvent(42, 7));
                 foreach (Socket socket in new[] { first, second })
                 {
@@ -203,7 +189,7 @@ namespace OCAPIServer.Tests
                     Assert.Equal(new byte[] { 1, 0, 0, 0, 42, 0, 0, 0, 7, 0, 0, 0 }, packet.Skip(12));
                 }
             }
-            Assert.True(Until(() => OCAPIListenerCount() == 0));
+            Assert.True(StartTests.WaitFor(() => OCAPIListenerCount() == 0));
         }
 
         [Theory]
@@ -251,7 +237,7 @@ namespace OCAPIServer.Tests
                 byte[] address = Encoding.UTF8.GetBytes("127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
                 using (UdpClient client = new UdpClient())
                 {
-                    Assert.True(Until(() => client.Send(address, address.Length, "127.0.0.1", 8000) > 0 && listener.Pending()));
+                    Assert.True(StartTests.WaitFor(() => client.Send(address, address.Length, "127.0.0.1", 8000) > 0 && listener.Pending()));
                 }
                 using (Socket socket = listener.AcceptSocket())
                 {

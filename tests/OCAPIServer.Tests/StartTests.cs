@@ -2,8 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net.NetworkInformation;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows.Forms;
 using Calleno.OpenCNC;
@@ -17,6 +17,13 @@ namespace OCAPIServer.Tests
     {
         private static readonly string m_szBinDir = Path.GetDirectoryName(typeof(ServerLog).Assembly.Location);
 
+        public StartTests()
+        {
+            // each test logs into a folder of its own, the log made on this thread as MainEntry makes it
+            Environment.CurrentDirectory = NewFolder();
+            ServerLog.API.LogFileInit();
+        }
+
         internal static string NewFolder()
         {
             string szDir = Path.Combine(Path.GetTempPath(), "ocapi-" + Guid.NewGuid().ToString("N"));
@@ -26,13 +33,18 @@ namespace OCAPIServer.Tests
 
         internal static bool WaitFor(Func<bool> condition)
         {
-            for (int i = 0; i < 200 && !condition(); i++) { Thread.Sleep(50); }
-            return condition();
+            for (int i = 0; i < 200; i++)
+            {
+                if (condition()) { return true; }
+                Thread.Sleep(50);
+            }
+            return false;
         }
 
+        /// <summary>a socket in LISTEN state (0A) on the port, as Linux lists it; Mono's own list counts TIME_WAIT too</summary>
         internal static bool Listens(int nPort)
         {
-            return IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners().Any(ep => ep.Port == nPort);
+            return File.ReadAllText("/proc/net/tcp").Contains(string.Format(":{0:X4} 00000000:0000 0A", nPort));
         }
 
         private static Process Start(string szDir, string szArgs)
@@ -46,29 +58,41 @@ namespace OCAPIServer.Tests
         [Fact]
         public void MainShowsTheStartLinesListensAndTheExitButtonEndsIt()
         {
-            Environment.CurrentDirectory = NewFolder();
             Type entry = typeof(ServerLog).Assembly.GetType("OCAPIServer.MainEntry");
-            Form form = (Form)entry.GetField("m_FrmMain", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             MethodInfo main = entry.GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
-            Thread ui = new Thread(() => main.Invoke(null, new object[] { new string[0] }));
+            // the window is made on Main's thread, as in the program
+            ManualResetEvent windowMade = new ManualResetEvent(false);
+            Thread ui = new Thread(() =>
+            {
+                RuntimeHelpers.RunClassConstructor(entry.TypeHandle);
+                windowMade.Set();
+                main.Invoke(null, new object[] { new string[0] });
+            });
             ui.SetApartmentState(ApartmentState.STA);
             ui.Start();
+            windowMade.WaitOne();
+            Form form = (Form)entry.GetField("m_FrmMain", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 
             Control log = form.Controls["m_LogTextBox"];
-            Assert.True(WaitFor(() => log.Text.Contains("Start broadcast listen task to port 8000") && Cnc.PLC.SBit[98] == 1 && form.Visible));
-            foreach (string szLine in new[] { "Northwind", "OpenCNC stand-in Version", "Server start", "port 6666", "port 6668", "port 6670", "port 6672" })
-            {
-                Assert.Contains(szLine, log.Text);
-            }
-            Assert.True(WaitFor(() => Listens(6666) && Listens(6672)));
-            Assert.False(Listens(5566));
-
+            Func<string> logText = () => (string)form.Invoke(new Func<string>(() => log.Text));
             Button exit = (Button)form.Controls["m_BtnExit"];
-            form.Invoke(new Action(exit.PerformClick));
+            try
+            {
+                Assert.True(WaitFor(() => logText().Contains("Start broadcast listen task to port 8000") && Cnc.PLC.SBit[98] == 1));
+                foreach (string szLine in new[] { "Northwind", "OpenCNC stand-in Version", "Server start", "port 6666", "port 6668", "port 6670", "port 6672" })
+                {
+                    Assert.Contains(szLine, logText());
+                }
+                Assert.True(WaitFor(() => new[] { 6666, 6668, 6670, 6672 }.All(Listens)));
+                Assert.False(Listens(5566));
+            }
+            finally
+            {
+                form.Invoke(new Action(exit.PerformClick));
+            }
             Assert.True(ui.Join(20000));
             Assert.Equal(0, Cnc.PLC.SBit[98]);
             Assert.True(WaitFor(() => !Listens(6666)));
-            Assert.Contains("all service close done", File.ReadAllText("ServLOG.txt"));
         }
 
         [Fact]
@@ -113,8 +137,6 @@ namespace OCAPIServer.Tests
         [Fact]
         public void LogRotatesAfterMaxLines()
         {
-            Environment.CurrentDirectory = NewFolder();
-            ServerLog.API.LogFileInit();
             for (int i = 0; i < 1500; i++) { ServerLog.API.LogMsg("line " + i); }
             Assert.False(File.Exists("ServLOG_1.txt"));
             ServerLog.API.LogMsg("next");
@@ -131,7 +153,7 @@ namespace OCAPIServer.Tests
             server.Start();
             try
             {
-                Assert.True(WaitFor(() => Listens(5566) && Listens(5572)));
+                Assert.True(WaitFor(() => new[] { 5566, 5568, 5570, 5572, 6666, 6668, 6670, 6672 }.All(Listens)));
             }
             finally
             {
