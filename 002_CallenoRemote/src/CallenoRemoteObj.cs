@@ -2193,9 +2193,9 @@ namespace Calleno.Remote
         public String GetPLCVersion()
         {
             int version = PLC.RRegister.GetValue(m_TCPClientLink, 1019);
-            // The version is stored as major * 100 + minor. For example, 123 gives "V1.23". The
-            // minor part is not zero-padded, so 105 gives "V1.5".
-            return "V" + ((version / 100).ToString() + "." + (version % 100).ToString());
+            // The version is stored as major * 100 + minor. For example, 123 gives "V1.23", and
+            // 105 gives "V1.05".
+            return "V" + ((version / 100).ToString() + "." + (version % 100).ToString("00"));
 
         }
 
@@ -4015,12 +4015,8 @@ namespace Calleno.Remote
                 }
             }
 
-            if (AxisId == -1)
-            {
-                return -1;
-            }
-
-            return EnableAxisMappingID[AxisId];
+            // AllAxisName is indexed by axis ID, so the index found is the axis ID.
+            return AxisId;
         }
 
         private Int32 ParamMaxNumber
