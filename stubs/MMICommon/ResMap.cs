@@ -1,10 +1,16 @@
-// Stand-in for the host HMI's resource map (Calleno.MMICommon.ResMap): the locale in use.
+// Stand-in for the host HMI's resource map (Calleno.MMICommon.ResMap): the locale in use, and the
+// text of a resource key (the stand-in holds no texts: a key is its own text).
 namespace Calleno.MMICommon
 {
     public static class ResMap
     {
         /// <summary>language code, as parameter 3209 gives it</summary>
         public static int Locale { get; set; }
+
+        public static string Lookup(string szKey)
+        {
+            return szKey;
+        }
     }
 }
 

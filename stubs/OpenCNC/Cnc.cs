@@ -122,7 +122,7 @@ namespace Calleno.OpenCNC
     }
 
     /// <summary>the state table by index</summary>
-    public class StateTable : IntTable
+    public partial class StateTable : IntTable
     {
     }
 
@@ -151,7 +151,7 @@ namespace Calleno.OpenCNC
         }
     }
 
-    public static class Cnc
+    public static partial class Cnc
     {
         public enum DeviceType
         {
@@ -189,7 +189,7 @@ namespace Calleno.OpenCNC
             public static readonly ItemTable<TPlcCounter> Counter = new ItemTable<TPlcCounter>();
         }
 
-        public static class OptionProtect
+        public static partial class OptionProtect
         {
             private static readonly HashSet<int> m_EnabledFunction = new HashSet<int>();
 

@@ -4,7 +4,7 @@ namespace CustomBackup
     using System.Collections.Generic;
     using System.Xml;
 
-    using Calleno.MMICommon.Tools.Disk;
+    using static Calleno.MMICommon.Tools.Disk;
 
     /// <summary>
     /// Being structs, Batch copies share the same FileBackup and FolderBackup lists.

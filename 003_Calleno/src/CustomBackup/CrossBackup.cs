@@ -9,6 +9,8 @@ using Calleno.OpenCNC;
 using Dir = Calleno.MMICommon.Tools.Disk.Dir;
 using File = Calleno.MMICommon.Tools.Disk.File;
 using Timer = System.Windows.Forms.Timer;
+using Tools = Calleno.MMICommon.Tools;
+using Paths = Calleno.MMICommon.Paths;
 
 namespace CustomBackup
 {

@@ -1,4 +1,4 @@
-using Calleno.OpenCNC.OcApiTCP;
+using static Calleno.OpenCNC.OcApiTCP;
 using System.Threading;
 
 namespace CustomBackup

@@ -1,7 +1,7 @@
 using System.IO;
-using Calleno.MMICommon.Tools.Disk;
+using static Calleno.MMICommon.Tools.Disk;
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.Cnc;
+using static Calleno.OpenCNC.Cnc;
 using Calleno.MMICommon.Paths;
 using File = Calleno.MMICommon.Tools.Disk.File;
 

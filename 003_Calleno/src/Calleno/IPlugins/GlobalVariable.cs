@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.Cnc;
+using static Calleno.OpenCNC.Cnc;
 using Calleno.MMICommon.Paths;
 
 namespace Calleno.IPlugins

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Windows.Forms;
-using Calleno.OpenCNC.Cnc;
+using static Calleno.OpenCNC.Cnc;
 using WorkRecord;
 
 namespace Calleno.IPlugins

@@ -1,5 +1,6 @@
 using System;
 using Calleno.MMICommon;
+using Calleno.OpenCNC;
 using System.Windows.Forms;
 using System.Reflection;
 namespace Calleno.IPlugins

@@ -3,15 +3,17 @@ using Calleno.MMICommon;
 using Calleno.MMICommon.MString;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
-using Calleno.OpenCNC.Cnc;
+using static Calleno.OpenCNC.Cnc;
 using System.Windows.Forms;
 using Calleno.MMICommon.Paths;
 using System.IO;
 using Calleno.MMICommon.Tools;
 using System.Drawing;
-using Calleno.MMICommon.Tools.Disk;
+using static Calleno.MMICommon.Tools.Disk;
 using System.Xml;
 using Calleno.MMICommon.Tools.File;
+using File = System.IO.File;
+using Tools = Calleno.MMICommon.Tools;
 
 namespace Calleno.IPlugins
 {

@@ -6,6 +6,7 @@ using Calleno.MMICommon.Tools;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 using System.Drawing;
+using Paths = Calleno.MMICommon.Paths;
 
 namespace Calleno.IPlugins
 {

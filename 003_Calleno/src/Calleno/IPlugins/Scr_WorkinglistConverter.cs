@@ -1134,7 +1134,7 @@ namespace Calleno.IPlugins
 
             // Deletion is irreversible and covers every selected file, so it requires an explicit
             // OK.
-            DialogResult userConfirm = ShowMessageBox.Show(ResMap.Lookup("MMI::Program::DelFileCheck"), "Delete Confirm", Frm_MMIMessageBox.InputButton.OK_Cancel);
+            DialogResult userConfirm = ShowMessageBox.Show(ResMap.Lookup("MMI::Program::DelFileCheck"), "Delete Confirm", Frm_MMIMessageBox.InputButton.OKCancel);
             if (userConfirm != DialogResult.OK)
                 return;
 
@@ -1342,7 +1342,7 @@ namespace Calleno.IPlugins
 
             string queryMsg = "請注意您即將操作檔案數量: " + fileAmount + "  文件夾數量: " + folderAmount;
 
-            DialogResult userConfirm = ShowMessageBox.Show(queryMsg, "Fast Import", Frm_MMIMessageBox.InputButton.OK_Cancel);
+            DialogResult userConfirm = ShowMessageBox.Show(queryMsg, "Fast Import", Frm_MMIMessageBox.InputButton.OKCancel);
             if (userConfirm != DialogResult.OK)
                 return false;
 

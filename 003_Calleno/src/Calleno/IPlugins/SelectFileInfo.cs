@@ -1,5 +1,5 @@
 using Calleno.MMICommon.Tools;
-using Calleno.MMICommon.Tools.Disk;
+using static Calleno.MMICommon.Tools.Disk;
 using System.IO;
 
 namespace Calleno.IPlugins

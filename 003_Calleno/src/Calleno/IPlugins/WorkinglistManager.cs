@@ -6,9 +6,9 @@ namespace Calleno.IPlugins
     using System.Xml;
 
     using Calleno.OpenCNC;
-    using Calleno.OpenCNC.Cnc;
+    using static Calleno.OpenCNC.Cnc;
     using System.Xml.XPath;
-    using Calleno.MMICommon.Tools.Disk;
+    using static Calleno.MMICommon.Tools.Disk;
     using Calleno.MMICommon;
     using File = System.IO.File;
     /// <summary>
@@ -501,15 +501,15 @@ namespace Calleno.IPlugins
                 string WorkIndex = GetAttributeValue(node, @"Field[@Name=""WorkIndex""]", "Value", szDefaultWorkIndex);
                 SheetInfo sheetInfo = 
                     new SheetInfo(
-                            plateID: PlateID,
-                            labelName: LabelName, 
-                            panelImage: LargeImage, 
-                            color: Color,
-                            Thickness: Thickness, 
-                            nPanelRepeatTimes: int.Parse(RepeatTimes), 
-                            nStationID: int.Parse(Station), 
-                            pState: PanelState, 
-                            workIndex: WorkIndex);
+                            ncName: PlateID,
+                            LabelCycName: LabelName, 
+                            PanelLargeImage: LargeImage, 
+                            PanelColor: Color,
+                            PanelThickness: Thickness, 
+                            nRepeatTimes: int.Parse(RepeatTimes), 
+                            PanelStation: int.Parse(Station), 
+                            PanelStateFlag: PanelState, 
+                            WorkIndex: WorkIndex);
 
                 sheetList.Add(sheetInfo);
             }

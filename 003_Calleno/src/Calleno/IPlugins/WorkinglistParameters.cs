@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Xml;
 using Calleno.MMICommon;
-using Calleno.OpenCNC.Cnc;
+using static Calleno.OpenCNC.Cnc;
 
 namespace Calleno.IPlugins
 {

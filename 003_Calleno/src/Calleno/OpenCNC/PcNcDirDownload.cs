@@ -3,10 +3,10 @@ namespace Calleno.OpenCNC
     using System;
     using System.IO;
     using System.Threading;
-    using OcApiTCP;
+    using static OcApiTCP;
     using Calleno.OpenCNC.BridgeAPI;
     using System.Collections.Generic;
-    using Calleno.MMICommon.Tools.Disk;
+    using static Calleno.MMICommon.Tools.Disk;
 
     /// <summary>
     /// Copies a whole CNC folder to the PC one file at a time, waiting for each transfer before
