@@ -209,27 +209,32 @@ namespace Calleno.MMICommon.Paths
         }
     }
 
-    /// <summary>the CNC's folders, on its disks (CNC_DIR)</summary>
+    /// <summary>the CNC's folders, on its disks (CNC_DIR); a CNC always has them</summary>
     public static class CncDir
     {
+        private static string Folder(string szCncPath)
+        {
+            return Directory.CreateDirectory(CncDisk.Resolve(szCncPath)).FullName;
+        }
+
         public static string NC
         {
-            get { return CncDisk.Resolve(@"\DiskA\OpenCnc\Ncfiles"); }
+            get { return Folder(@"\DiskA\OpenCnc\Ncfiles"); }
         }
 
         public static string GNC
         {
-            get { return CncDisk.Resolve(@"\DiskA\OpenCnc\Gncfiles"); }
+            get { return Folder(@"\DiskA\OpenCnc\Gncfiles"); }
         }
 
         public static string Macro
         {
-            get { return CncDisk.Resolve(@"\DiskA\OpenCnc\Macro"); }
+            get { return Folder(@"\DiskA\OpenCnc\Macro"); }
         }
 
         public static string SysData
         {
-            get { return CncDisk.Resolve(@"\DiskA\SysData"); }
+            get { return Folder(@"\DiskA\SysData"); }
         }
     }
 }

@@ -4,8 +4,8 @@
 // component's properties, read and written as "Name.Prop" (names and properties ignore case).
 // Caption and Value show as the control's text, Left/Top/Width/Height place it, Visible and
 // BackColor ("r,g,b") apply; a ListInput lists Items="value=caption;..." and its Value is the
-// chosen value. Leaving an editor (Input, ListInput) with a new value, Enter in an Input, or a
-// choice in a ListInput raises OnEditorClose.
+// chosen value. Leaving an Input with a new value, Enter in an Input, or a choice in a ListInput
+// raises OnEditorClose.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -63,6 +63,7 @@ namespace Calleno.OpenCNC.Forms
         private readonly Dictionary<string, Control> m_Control = new Dictionary<string, Control>(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<Control, List<string>> m_ListValue = new Dictionary<Control, List<string>>();
         private string m_szFocusName = "";
+        private bool m_bSetting;
 
         public OCBrowser()
         {
@@ -139,7 +140,7 @@ namespace Calleno.OpenCNC.Forms
                     ((ComboBox)ctl).Items.Add(pair[pair.Length - 1]);
                 }
                 m_ListValue[ctl] = lstValue;
-                ((ComboBox)ctl).SelectionChangeCommitted += delegate { CloseEditor(ctl, lstValue[((ComboBox)ctl).SelectedIndex]); };
+                ((ComboBox)ctl).SelectedIndexChanged += delegate { if (!m_bSetting && ((ComboBox)ctl).SelectedIndex >= 0) { CloseEditor(ctl, lstValue[((ComboBox)ctl).SelectedIndex]); } };
             }
             if (ctl is TextBox)
             {
@@ -186,8 +187,10 @@ namespace Calleno.OpenCNC.Forms
             {
                 case "caption":
                 case "value":
+                    m_bSetting = true;
                     if (ctl is ComboBox) { ((ComboBox)ctl).SelectedIndex = m_ListValue[ctl].IndexOf(szValue.Trim()); }
                     else { ctl.Text = szValue; }
+                    m_bSetting = false;
                     break;
                 case "visible": ctl.Visible = szValue.Trim().Equals("true", StringComparison.OrdinalIgnoreCase); break;
                 case "backcolor":
