@@ -4,7 +4,6 @@
 // Setting: CNC_DIR, the folder holding the CNC's disks (the current folder when unset).
 using System;
 using System.Collections.Generic;
-using System.IO;
 
 namespace Calleno.OpenCNC
 {
@@ -88,14 +87,13 @@ namespace Calleno.OpenCNC
     {
         public static string Root
         {
-            get { return Path.GetFullPath(Environment.GetEnvironmentVariable("CNC_DIR") ?? "."); }
+            get { return CncFileCopy.LocalPath(""); }
         }
 
-        /// <summary>the local path of a CNC path; a drive letter such as C: is dropped</summary>
+        /// <summary>the local path of a CNC path; a drive letter such as C: is dropped (CncFileCopy, shared with the remote-CNC stand-in)</summary>
         public static string Resolve(string szCncPath)
         {
-            string sz = szCncPath.Length > 1 && szCncPath[1] == ':' ? szCncPath.Substring(2) : szCncPath;
-            return Path.Combine(Root, sz.TrimStart('\\', '/').Replace('\\', Path.DirectorySeparatorChar));
+            return CncFileCopy.LocalPath(szCncPath);
         }
     }
 }
