@@ -434,12 +434,13 @@ namespace CustomBackup
             List<string> szSrcList = new List<string>();
             Tools.Disk.GetAllSubFiles(szSrcList, m_szPc2CncTempLocation);
 
+            string szPc2CncFullPath = Path.GetFullPath(m_szPc2CncTempLocation);
             string[] szDisplayFileName = new string[szSrcList.Count];
             for (int i = 0; i < szSrcList.Count; ++i)
             {
-                // The extra 1 removes the separator after the stage path, leaving entry names
-                // relative to the stage, such as "DiskA\x.txt".
-                szDisplayFileName[i] = szSrcList[i].Substring(m_szPc2CncTempLocation.Length + 1);
+                // The full stage path ends with its separator, leaving entry names relative to the
+                // stage, such as "DiskA\x.txt".
+                szDisplayFileName[i] = Path.GetFullPath(szSrcList[i]).Substring(szPc2CncFullPath.Length);
             }
 
             // The error string from CompressFile is ignored. A zip failure is noticed only if the
@@ -484,10 +485,11 @@ namespace CustomBackup
             stoppedParam.Method = OcApiTCP.TModifyMethods.Setup;
             fileTransfer.StoppedParameter = stoppedParam;
             fileTransfer.Text = ResMap.Lookup("MMI::Setup::Frm_PSetup");
+            // Install_Stopped replaces this message when the transfer dialog stops before Start
+            // returns; otherwise the install counts as failed.
+            m_szDipoleInstallErrMsg = ResMap.Lookup("MMI::Setup::CopyFail");
             fileTransfer.Start(parameters);
 
-            // The result depends on Install_Stopped having already run and set the message by the
-            // time Start returns. A null message here would throw.
             return m_szDipoleInstallErrMsg.Length == 0;
         }
 
