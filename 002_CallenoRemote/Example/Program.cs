@@ -1,11 +1,13 @@
 using System;
+using System.IO;
 using Calleno.Remote;
 
 namespace CallenoRemoteExample
 {
     /// <summary>
     /// Connects to the CNC at 127.0.0.1 (or the address given) and prints what it reads and writes:
-    /// identity, status, position, alarms, macros, parameters, PLC and variables.
+    /// identity, status, position, alarms, macros, parameters, PLC and variables; then it uploads an NC
+    /// file to the CNC, lists the CNC's NC files and downloads the file back.
     /// </summary>
     internal static class Program
     {
@@ -80,6 +82,20 @@ namespace CallenoRemoteExample
                 cnc.READ_debug_variable(0, 3, out values);
                 cnc.READ_system_variable(1, 1000, 1003, out variables);
                 Console.WriteLine("debug variables 0-3: {0}, system variables 1000-1003: {1}", string.Join(" ", values), string.Join(" ", variables));
+
+                string szPcDir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "CallenoRemoteExample")).FullName;
+                string szNcFile = Path.Combine(szPcDir, "O1000"), szDownloadDir = Directory.CreateDirectory(Path.Combine(szPcDir, "download")).FullName;
+                File.WriteAllText(szNcFile, "G00 X0. Z0.\r\nM30\r\n");
+                Console.WriteLine("UPLOAD_nc_mem {0}: {1}, done {2}, error {3}, {4} of {5} bytes", szNcFile, cnc.UPLOAD_nc_mem(szNcFile),
+                    cnc.isFileUploadDone, cnc.FileUploadErrorCode, cnc.FileUploadCurrentProgress, cnc.FileUploadTotalProgress);
+                string[][] ncFiles;
+                Console.WriteLine("READ_nc_mem_list: {0}", cnc.READ_nc_mem_list(out ncFiles));
+                foreach (string[] ncFile in ncFiles ?? new string[0][])
+                {
+                    Console.WriteLine("  {0}", string.Join(", ", ncFile));
+                }
+                Console.WriteLine("DOWNLOAD_nc_mem O1000 to {0}: {1}, done {2}, error {3}, same text {4}", szDownloadDir, cnc.DOWNLOAD_nc_mem("O1000", szDownloadDir),
+                    cnc.isFileDownloadDone, cnc.FileDownloadErrorCode, File.ReadAllText(Path.Combine(szDownloadDir, "O1000")) == File.ReadAllText(szNcFile));
             }
             return 0;
         }

@@ -1776,7 +1776,7 @@ namespace Calleno.Remote
         public short WRITE_offset_all(double[][] OffsetData)
         {
             if (!this.IsConnected) return (short)ErrorCode.SocketError;
-            short nRet = m_RemoteObj.SetToolOffsetData(0, (short)(OffsetData.Length - 1), OffsetData);
+            short nRet = m_RemoteObj.SetToolOffsetData(1, (short)OffsetData.Length, OffsetData);
 
             return (nRet);
         }

@@ -581,13 +581,13 @@ namespace Calleno.Remote
 
         public string GetLongToDate(int timeStart)
         {
-            // timeStart packs four fields. Bits 24 to 31 hold the year offset from 1990. Bits 20
+            // timeStart packs four fields. Bits 24 to 31 hold the year offset from 1900. Bits 20
             // to 23 hold the month, zero-based, so 0 prints as 1. Bits 15 to 19 hold the day. Bits
             // 0 to 14 hold the field that GetEndDate passes on as nYd.
             int nY = (int)(timeStart & 0xFF000000) >> 24;
             int nM = (timeStart & 0x00F00000) >> 20;
             int nD = (timeStart & 0x000F8000) >> 15;
-            nY += 1990;
+            nY += 1900;
             nM += 1;
             string strDate;
             try
@@ -653,7 +653,7 @@ namespace Calleno.Remote
                     if (nD <= iMthDays[nM])
                         break;
                     nD -= iMthDays[nM];
-                    if (nM == 1 && (nY / 4) == 0)
+                    if (nM == 1 && (nY % 4) == 0)
                     {//扣掉一天，因每閏年月多一天 
                         if (nD > 1)
                         {
@@ -2641,11 +2641,11 @@ namespace Calleno.Remote
             {
                 FilesInfo[i] = new String[4];
                 FilesInfo[i][0] = fileinfo[i].cFileName;
-                FilesInfo[i][1] = (fileinfo[i].nFileSizeHigh + fileinfo[i].nFileSizeLow).ToString();
+                FilesInfo[i][1] = (((Int64)fileinfo[i].nFileSizeHigh << 32) + fileinfo[i].nFileSizeLow).ToString();
 
-                Int64 tempfiletime = fileinfo[i].ftLastWriteTime.dwLowDateTime;
+                Int64 tempfiletime = fileinfo[i].ftLastWriteTime.dwHighDateTime;
                 tempfiletime = tempfiletime << 32;
-                tempfiletime |= (uint)fileinfo[i].ftLastWriteTime.dwHighDateTime;
+                tempfiletime |= (uint)fileinfo[i].ftLastWriteTime.dwLowDateTime;
                 System.DateTime CNCDateTime = System.DateTime.FromFileTimeUtc(tempfiletime);
                 FilesInfo[i][2] = CNCDateTime.ToShortTimeString() + " " + CNCDateTime.ToShortDateString();
                 // dwFileAttributes; 屬性 FILE_ATTRIBUTE_DIRECTORY
@@ -2963,11 +2963,11 @@ namespace Calleno.Remote
             {
                 USBFilesInfo[i] = new String[4];
                 USBFilesInfo[i][0] = fileinfo[i].cFileName;
-                USBFilesInfo[i][1] = (fileinfo[i].nFileSizeHigh + fileinfo[i].nFileSizeLow).ToString();
+                USBFilesInfo[i][1] = (((Int64)fileinfo[i].nFileSizeHigh << 32) + fileinfo[i].nFileSizeLow).ToString();
 
-                Int64 tempfiletime = fileinfo[i].ftLastWriteTime.dwLowDateTime;
+                Int64 tempfiletime = fileinfo[i].ftLastWriteTime.dwHighDateTime;
                 tempfiletime = tempfiletime << 32;
-                tempfiletime |= (uint)fileinfo[i].ftLastWriteTime.dwHighDateTime;
+                tempfiletime |= (uint)fileinfo[i].ftLastWriteTime.dwLowDateTime;
                 System.DateTime CNCDateTime = System.DateTime.FromFileTimeUtc(tempfiletime);
                 USBFilesInfo[i][2] = CNCDateTime.ToShortTimeString() + " " + CNCDateTime.ToShortDateString();
                 // dwFileAttributes; 屬性 FILE_ATTRIBUTE_DIRECTORY

@@ -5,6 +5,7 @@
 // (OCAPIServer's, port 5566 or 6666) answers at that address.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net.Sockets;
 
 namespace Calleno.OpenCNC
@@ -79,10 +80,21 @@ namespace Calleno.OpenCNC
         {
         }
 
-        /// <summary>0 when what was sent is put in place; the stand-in installs nothing yet</summary>
+        /// <summary>puts what was sent to C:\ServerTmp\Tmp in place: NcFiles\* into the NC folder; Parameter\*,
+        /// Ladder\* and Software.* into Parameter, Ladder and logo of the system folder; 0 when there was some</summary>
         public static int MultiTCPInstall(IntPtr L, TModifyMethods eMethod)
         {
-            return -1;
+            string szSystem = RemoteCnc.LookupCncDirs(L, "System"), szPrefix = eMethod == TModifyMethods.SOFTWARE ? "Software." : "";
+            string szStage = CncFileCopy.LocalPath(@"C:\ServerTmp\Tmp\" + new[] { "NcFiles", "", "Parameter", "Ladder" }[(int)eMethod]);
+            string szTarget = new[] { RemoteCnc.LookupCncDirs(L, "NcFiles"), szSystem + @"\logo", szSystem + @"\Parameter", szSystem + @"\Ladder" }[(int)eMethod];
+            string[] files = Directory.Exists(szStage) ? Directory.GetFiles(szStage, szPrefix + "*") : new string[0];
+            foreach (string szFile in files)
+            {
+                string szDst = Path.Combine(Directory.CreateDirectory(CncFileCopy.LocalPath(szTarget)).FullName, Path.GetFileName(szFile).Substring(szPrefix.Length));
+                File.Delete(szDst);
+                File.Move(szFile, szDst);
+            }
+            return files.Length > 0 ? 0 : -1;
         }
 
         /// <summary>0 when the kernel server at szIP answers within nTimeout ms: a Dipole service takes a TCP
@@ -110,10 +122,13 @@ namespace Calleno.OpenCNC
             return -1;
         }
 
-        /// <summary>true when the file is deleted; the stand-in deletes nothing yet</summary>
+        /// <summary>true when the file was there and is deleted</summary>
         public static bool TCPFileDelete(IntPtr L, string szCncPath)
         {
-            return false;
+            string szPath = CncFileCopy.LocalPath(szCncPath);
+            if (!File.Exists(szPath)) { return false; }
+            File.Delete(szPath);
+            return true;
         }
 
         /// <summary>a file copied between this PC and the CNC's disks; it raises EventUpdate after each

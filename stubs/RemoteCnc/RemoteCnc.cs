@@ -2,10 +2,15 @@
 // each controller is a plain device held in memory by its IP address (CncDevice). What is written is
 // read back; every value starts at 0, empty or vacant, nothing is canned. Options are off
 // (isOptionEnabled answers not enabled) and the use-time calls refuse. RemoteCnc.Device(ip) hands
-// tests and tries the controller at ip, to set what its operator or machine would (mode, alarms, ...).
+// tests and tries the controller at ip, to set what its operator or machine would (mode, machine
+// type, alarms, the operation log, the devices on its bus, CNC events, ...). Its disks are the folder
+// CNC_DIR (CncFileCopy): the NC files are in \DiskA\OpenCnc\Ncfiles, the system folder is \DiskA\OpenCnc.
 // Setting: CNC_SERIAL_NO (the serial number of each controller).
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices.ComTypes;
 
 namespace Calleno.OpenCNC
 {
@@ -59,6 +64,10 @@ namespace Calleno.OpenCNC
     {
         public const int MAX_AXES = 16;
         public const int OPTION_COUNT = 64;
+        /// <summary>the count of tool numbers, from 0</summary>
+        public const int TOOL_COUNT = 100;
+        /// <summary>the channels of each sampler, and the samplers' shortest period (ms)</summary>
+        public const int DAQ_CHANNELS = 8, SAMPLE_PERIOD = 1;
 
         public readonly CncTable<int> Param = new CncTable<int>(0);
         /// <summary>by (EStateIndex, axis ID); a plain value is at axis 0</summary>
@@ -82,6 +91,18 @@ namespace Calleno.OpenCNC
         public readonly HashSet<int> Options = new HashSet<int>();
         public string Model = "", Machine = "", SerialNo = Environment.GetEnvironmentVariable("CNC_SERIAL_NO") ?? "";
         public string MainProgram = "", CurrentProgram = "";
+        /// <summary>the tool tables by (ToolCompenstation, tool number * MAX_AXES + axis ID); a value of no axis is at axis 0</summary>
+        public readonly CncTable<double> Tool = new CncTable<double>(0);
+        /// <summary>the serial drives' parameters by (axis type * 0x10000 + device ID, parameter)</summary>
+        public readonly CncTable<int> SerialParam = new CncTable<int>(0);
+        /// <summary>the controller's clock, as its offset from this machine's</summary>
+        public TimeSpan ClockOffset;
+        /// <summary>the devices on the controller's bus, as its machine has them; lock the device to use them</summary>
+        public readonly List<SynDevice> SynDevices = new List<SynDevice>();
+        /// <summary>the samplers by (type, ID) and the event listeners by user ID; lock the device to use them</summary>
+        public readonly Dictionary<long, DaqSampler> Samplers = new Dictionary<long, DaqSampler>();
+        public readonly Dictionary<int, CncListener> Listeners = new Dictionary<int, CncListener>();
+        public TMakerConfigInfo MakerConfig = new TMakerConfigInfo { Model = "", MachSN = "", Date = "", DevSN = "", Phone = "" };
 
         public void RaiseAlarm(TAlarmInfo alarm)
         {
@@ -91,6 +112,61 @@ namespace Calleno.OpenCNC
                 History.Add(alarm);
             }
         }
+
+        /// <summary>raises a CNC event: each listener registered for it takes the registration's catch ID
+        /// (4 bytes) and argument (2 bytes), while its buffer holds them</summary>
+        public void RaiseEvent(ushort nEvtID, ushort nEvtArg)
+        {
+            lock (this)
+            {
+                foreach (CncListener listener in Listeners.Values)
+                {
+                    foreach (CncListener.TRegistration reg in listener.Registered.Where(r => r.nEvtID == nEvtID && r.nEvtArg == nEvtArg))
+                    {
+                        if (listener.Data.Count + 6 > listener.BufferSize) { break; }
+                        listener.Data.AddRange(BitConverter.GetBytes(reg.nCatchID).Concat(BitConverter.GetBytes(reg.nCatchArg)));
+                    }
+                }
+            }
+        }
+    }
+
+    /// <summary>a device on the controller's bus: its modules, and their units by [module][unit]</summary>
+    public class SynDevice
+    {
+        public int StationID, Type;
+        public TCallenoDev Info;
+        public TDevModule[] Modules = new TDevModule[0];
+        public TModuleUnit[][] Units = new TModuleUnit[0][];
+        public bool BootMode, BurnInAlarm;
+    }
+
+    /// <summary>a sampler of the controller and its channels' settings</summary>
+    public class DaqSampler
+    {
+        public struct TChannel
+        {
+            public bool bEnable;
+            public int nSelectType, nMapIndex, nDataType;
+        }
+
+        public int Divider = 1;
+        public bool Enabled;
+        public readonly TChannel[] Channels = new TChannel[CncDevice.DAQ_CHANNELS];
+    }
+
+    /// <summary>an event listener: what it is registered for, and the bytes of caught events not read yet</summary>
+    public class CncListener
+    {
+        public struct TRegistration
+        {
+            public ushort nEvtID, nEvtArg, nStartID, nStartArg, nEndID, nEndArg, nCatchArg;
+            public uint nCatchID;
+        }
+
+        public int BufferSize;
+        public readonly List<TRegistration> Registered = new List<TRegistration>();
+        public readonly List<byte> Data = new List<byte>();
     }
 
     /// <summary>one memory of the controllers (I bits, R registers, ...), reached through a link</summary>
@@ -354,93 +430,342 @@ namespace Calleno.OpenCNC
             return "";
         }
 
-        // The members below are not done yet: each gives a plain answer (nothing, false, 0, empty).
-
         public static void GetRemoteDate(IntPtr L, ref RemoteTime time)
         {
-            DateTime now = DateTime.Now;
+            DateTime now = DateTime.Now + Device(L).ClockOffset;
             time = new RemoteTime { nYear = now.Year, nMonth = now.Month, nDay = now.Day, nHour = now.Hour, nMinute = now.Minute, nSecond = now.Second };
         }
 
-        public static bool SetRemoteDate(IntPtr L, int nYear, int nMonth, int nDay) { return false; }
-
-        public static bool SetRemoteTime(IntPtr L, int nHour, int nMinute, int nSecond) { return false; }
-
-        public static long GetCncFreeSpace(IntPtr L) { return 0; }
-
-        public static long GetDiskFreeSpace(IntPtr L, string szDisk) { return 0; }
-
-        public static string LookupCncDirs(IntPtr L, string szKey) { return ""; }
-
-        public static string GetCncCurBlock(IntPtr L) { return ""; }
-
-        public static TMyFileInfo[] GetCncDirFilesInfo(IntPtr L, string szCncDir) { return new TMyFileInfo[0]; }
-
-        /// <summary>"first|name|name...", or "" when the folder is absent</summary>
-        public static string GetCncDirFiles(IntPtr L, string szCncDir) { return ""; }
-
-        public static bool RemoteProgExecute(IntPtr L, string szProgFullPath) { return false; }
-
-        public static bool isDeviceInfoReady(IntPtr L) { return false; }
-
-        public static void GetCountOfSynDevice(IntPtr L, ref int nCount) { nCount = 0; }
-
-        public static void GetSynDeviceStationID(IntPtr L, int nNo, ref int nStationID) { }
-
-        public static void GetSynDeviceInfo(IntPtr L, int nStationID, ref int nType, ref TCallenoDev info) { }
-
-        public static void GetSynModuleInfo(IntPtr L, int nStationID, int nModuleNo, ref TDevModule info) { }
-
-        public static void GetSynUnitInfo(IntPtr L, int nStationID, int nModuleNo, int nUnitNo, ref TModuleUnit info) { }
-
-        public static void OpenBootMode(IntPtr L, int nStationID, ref bool bAlarmFlag, ref bool bResult) { bResult = false; }
-
-        public static void CloseBootMode(IntPtr L, int nStationID, ref bool bAlarmFlag, ref bool bResult) { bResult = false; }
-
-        public static void FileBurnIn(IntPtr L, int nStationID, TUnitBurnin[] units, ref bool bAlarm) { }
-
-        public static void BurnInMonitor(IntPtr L, int nStationID, ref bool bAlarm, ref bool bFinished, ref int nProgress) { }
-
-        public static void PutSerialParamValue(IntPtr L, SerialServoEnum.AxisType eAxisType, int nDeviceID, int nParamNo, int nValue, ref int nStatus) { }
-
-        public static void GetSerialParamValue(IntPtr L, SerialServoEnum.AxisType eAxisType, int nDeviceID, int nParamNo, ref int nValue, ref int nStatus) { }
-
-        public static void ReloadSerialParamValue(IntPtr L, SerialServoEnum.AxisType eAxisType, int nDeviceID, int nParamNo, ref int nStatus) { }
-
-        public static void GetSerialParamStatus(IntPtr L, SerialServoEnum.AxisType eAxisType, int nDeviceID, int nParamNo, ref int nStatus) { }
-
-        public static bool GetSampleTime(IntPtr L, int nType, int nID, ref int nMinPeriod, ref int nActivePeriod) { return false; }
-
-        public static bool SetSampleDivider(IntPtr L, int nType, int nID, int nDivider) { return false; }
-
-        public static bool PutDAQChSetting(IntPtr L, int nType, int nID, int nDAQCh, bool bEnable, int nSelectType, int nMapIndex, int nDataType) { return false; }
-
-        public static bool GetDAQChSetting(IntPtr L, int nType, int nID, int nDAQCh, ref bool bEnable, ref int nMapIndex, ref int nDataType) { return false; }
-
-        public static bool EnableSampleData(IntPtr L, int nType, int nID, bool bEnable) { return false; }
-
-        public static bool EnableDAQChannel(IntPtr L, int nType, int nID, int nDAQCh, bool bEnable) { return false; }
-
-        public static void GetNumDAQChannel(IntPtr L, int nType, int nID, ref int nNumDAQCh) { }
-
-        public static void Listener_Init(IntPtr L, int nBufferSize, ref int nUserID) { nUserID = -1; }
-
-        public static bool Listener_Register(IntPtr L, int nUserID, Cnc.CEvt evt, uint nCatchID, ushort nCatchArg) { return false; }
-
-        public static bool Listener_Unregister(IntPtr L, int nUserID, Cnc.CEvt evt, uint nCatchID, ushort nCatchArg) { return false; }
-
-        public static bool Listener_Deinit(IntPtr L, int nUserID) { return false; }
-
-        public static bool Listener_DumpRawData(IntPtr L, int nUserID, int nMaxReadBytes, out byte[] bData)
+        public static bool SetRemoteDate(IntPtr L, int nYear, int nMonth, int nDay)
         {
-            bData = null;
-            return false;
+            return SetClock(L, now => new DateTime(nYear, nMonth, nDay) + now.TimeOfDay);
         }
 
-        public static bool Listener_KeepAlive(IntPtr L, int nUserID) { return false; }
+        public static bool SetRemoteTime(IntPtr L, int nHour, int nMinute, int nSecond)
+        {
+            return SetClock(L, now => new DateTime(now.Year, now.Month, now.Day, nHour, nMinute, nSecond));
+        }
 
-        public static bool PutMakerConfigInfo(IntPtr L, TMakerConfigInfo info) { return false; }
+        /// <summary>sets the controller's clock to fnSet(its time); false when that is no date and time</summary>
+        private static bool SetClock(IntPtr L, Func<DateTime, DateTime> fnSet)
+        {
+            CncDevice device = Device(L);
+            DateTime now = DateTime.Now;
+            try
+            {
+                device.ClockOffset = fnSet(now + device.ClockOffset) - now;
+                return true;
+            }
+            catch (ArgumentOutOfRangeException)
+            {
+                return false;
+            }
+        }
 
-        public static bool GetMakerConfigInfo(IntPtr L, ref TMakerConfigInfo info) { return false; }
+        public static long GetCncFreeSpace(IntPtr L) { return GetDiskFreeSpace(L, LookupCncDirs(L, "NcFiles")); }
+
+        /// <summary>the free bytes of the disk that holds a CNC folder; 0 when the folder is absent</summary>
+        public static long GetDiskFreeSpace(IntPtr L, string szDisk)
+        {
+            Device(L);
+            string szPath = CncFileCopy.LocalPath(szDisk);
+            return Directory.Exists(szPath) ? new DriveInfo(szPath).AvailableFreeSpace : 0;
+        }
+
+        /// <summary>the CNC folder of a key ("NcFiles", "System"), made when absent; "" for another key</summary>
+        public static string LookupCncDirs(IntPtr L, string szKey)
+        {
+            Device(L);
+            string szDir = szKey == "NcFiles" ? @"\DiskA\OpenCnc\Ncfiles" : szKey == "System" ? @"\DiskA\OpenCnc" : "";
+            if (szDir != "") { Directory.CreateDirectory(CncFileCopy.LocalPath(szDir)); }
+            return szDir;
+        }
+
+        /// <summary>the block being run: the stand-in runs no blocks</summary>
+        public static string GetCncCurBlock(IntPtr L) { return ""; }
+
+        /// <summary>the files and folders in a CNC folder, or null when it is absent</summary>
+        public static TMyFileInfo[] GetCncDirFilesInfo(IntPtr L, string szCncDir)
+        {
+            Device(L);
+            DirectoryInfo dir = new DirectoryInfo(CncFileCopy.LocalPath(szCncDir));
+            if (!dir.Exists) { return null; }
+            return Array.ConvertAll(dir.GetFileSystemInfos(), info =>
+            {
+                long nSize = info is FileInfo ? ((FileInfo)info).Length : 0, nTime = info.LastWriteTimeUtc.ToFileTimeUtc();
+                return new TMyFileInfo
+                {
+                    cFileName = info.Name, nFileSizeHigh = (uint)(nSize >> 32), nFileSizeLow = (uint)nSize, dwFileAttributes = (uint)info.Attributes,
+                    ftLastWriteTime = new FILETIME { dwHighDateTime = (int)(nTime >> 32), dwLowDateTime = (int)nTime }
+                };
+            });
+        }
+
+        /// <summary>"folder|name|name..." of the files and folders in a CNC folder, or "" when it is absent</summary>
+        public static string GetCncDirFiles(IntPtr L, string szCncDir)
+        {
+            Device(L);
+            string szPath = CncFileCopy.LocalPath(szCncDir);
+            return Directory.Exists(szPath) ? string.Join("|", new[] { szCncDir }.Concat(Directory.GetFileSystemEntries(szPath).Select(Path.GetFileName))) : "";
+        }
+
+        /// <summary>runs an NC file of the CNC: it becomes the main and the current program and the CNC
+        /// starts (and runs until a test or try sets its state); false when there is no such file</summary>
+        public static bool RemoteProgExecute(IntPtr L, string szProgFullPath)
+        {
+            CncDevice device = Device(L);
+            string szPath = CncFileCopy.LocalPath(szProgFullPath);
+            if (!File.Exists(szPath)) { return false; }
+            device.MainProgram = szProgFullPath;
+            device.CurrentProgram = Path.GetFileName(szPath);
+            device.State[(int)EStateIndex.CUR_STATE, 0] = (int)ECncStatus.START;
+            return true;
+        }
+
+        /// <summary>the device on the bus at a station, or null</summary>
+        private static SynDevice Station(IntPtr L, int nStationID)
+        {
+            CncDevice device = Device(L);
+            lock (device) { return device.SynDevices.Find(d => d.StationID == nStationID); }
+        }
+
+        /// <summary>the devices on the bus are known from the start</summary>
+        public static bool isDeviceInfoReady(IntPtr L)
+        {
+            Device(L);
+            return true;
+        }
+
+        public static void GetCountOfSynDevice(IntPtr L, ref int nCount)
+        {
+            CncDevice device = Device(L);
+            lock (device) { nCount = device.SynDevices.Count; }
+        }
+
+        public static void GetSynDeviceStationID(IntPtr L, int nNo, ref int nStationID)
+        {
+            CncDevice device = Device(L);
+            lock (device) { nStationID = device.SynDevices.ElementAtOrDefault(nNo)?.StationID ?? nStationID; }
+        }
+
+        public static void GetSynDeviceInfo(IntPtr L, int nStationID, ref int nType, ref TCallenoDev info)
+        {
+            SynDevice device = Station(L, nStationID);
+            if (device == null) { return; }
+            nType = device.Type;
+            info = device.Info;
+        }
+
+        public static void GetSynModuleInfo(IntPtr L, int nStationID, int nModuleNo, ref TDevModule info)
+        {
+            SynDevice device = Station(L, nStationID);
+            if (device != null && nModuleNo >= 0 && nModuleNo < device.Modules.Length) { info = device.Modules[nModuleNo]; }
+        }
+
+        public static void GetSynUnitInfo(IntPtr L, int nStationID, int nModuleNo, int nUnitNo, ref TModuleUnit info)
+        {
+            SynDevice device = Station(L, nStationID);
+            if (device != null && nModuleNo >= 0 && nModuleNo < device.Units.Length && nUnitNo >= 0 && nUnitNo < device.Units[nModuleNo].Length)
+            {
+                info = device.Units[nModuleNo][nUnitNo];
+            }
+        }
+
+        public static void OpenBootMode(IntPtr L, int nStationID, ref bool bAlarmFlag, ref bool bResult) { bResult = SetBootMode(L, nStationID, true, out bAlarmFlag); }
+
+        public static void CloseBootMode(IntPtr L, int nStationID, ref bool bAlarmFlag, ref bool bResult) { bResult = SetBootMode(L, nStationID, false, out bAlarmFlag); }
+
+        private static bool SetBootMode(IntPtr L, int nStationID, bool bBootMode, out bool bAlarm)
+        {
+            SynDevice device = Station(L, nStationID);
+            bAlarm = false;
+            if (device != null) { device.BootMode = bBootMode; }
+            return device != null;
+        }
+
+        /// <summary>writes CNC files into units of a device in boot mode, which then have the given versions;
+        /// an alarm, writing none, when the device is not in boot mode or a unit or file is absent</summary>
+        public static void FileBurnIn(IntPtr L, int nStationID, TUnitBurnin[] units, ref bool bAlarm)
+        {
+            SynDevice device = Station(L, nStationID);
+            bAlarm = device == null || !device.BootMode || !units.All(u => u.nModuleNo >= 0 && u.nModuleNo < device.Units.Length && u.nUnitNo >= 0
+                && u.nUnitNo < device.Units[u.nModuleNo].Length && File.Exists(CncFileCopy.LocalPath(u.lpszFullFilename)));
+            if (device == null) { return; }
+            device.BurnInAlarm = bAlarm;
+            foreach (TUnitBurnin unit in bAlarm ? new TUnitBurnin[0] : units)
+            {
+                device.Modules[unit.nModuleNo].nVer = (ushort)unit.nModuleVer;
+                device.Units[unit.nModuleNo][unit.nUnitNo].nVer = (ushort)unit.nUnitVer;
+            }
+        }
+
+        /// <summary>a burn-in in memory is finished as soon as it is started</summary>
+        public static void BurnInMonitor(IntPtr L, int nStationID, ref bool bAlarm, ref bool bFinished, ref int nProgress)
+        {
+            SynDevice device = Station(L, nStationID);
+            bAlarm = device == null || device.BurnInAlarm;
+            bFinished = true;
+            nProgress = 100;
+        }
+
+        /// <summary>nStatus 0: done</summary>
+        public static void PutSerialParamValue(IntPtr L, SerialServoEnum.AxisType eAxisType, int nDeviceID, int nParamNo, int nValue, ref int nStatus)
+        {
+            Device(L).SerialParam[(int)eAxisType * 0x10000 + nDeviceID, nParamNo] = nValue;
+            nStatus = 0;
+        }
+
+        public static void GetSerialParamValue(IntPtr L, SerialServoEnum.AxisType eAxisType, int nDeviceID, int nParamNo, ref int nValue, ref int nStatus)
+        {
+            nValue = Device(L).SerialParam[(int)eAxisType * 0x10000 + nDeviceID, nParamNo];
+            nStatus = 0;
+        }
+
+        /// <summary>the drive in memory holds what was put, so there is nothing to reload</summary>
+        public static void ReloadSerialParamValue(IntPtr L, SerialServoEnum.AxisType eAxisType, int nDeviceID, int nParamNo, ref int nStatus) { GetSerialParamStatus(L, eAxisType, nDeviceID, nParamNo, ref nStatus); }
+
+        public static void GetSerialParamStatus(IntPtr L, SerialServoEnum.AxisType eAxisType, int nDeviceID, int nParamNo, ref int nStatus)
+        {
+            Device(L);
+            nStatus = 0;
+        }
+
+        /// <summary>the sampler of a type and ID (made on first use)</summary>
+        private static DaqSampler Sampler(IntPtr L, int nType, int nID)
+        {
+            CncDevice device = Device(L);
+            lock (device)
+            {
+                DaqSampler sampler;
+                long nKey = ((long)nType << 32) | (uint)nID;
+                if (!device.Samplers.TryGetValue(nKey, out sampler)) { sampler = device.Samplers[nKey] = new DaqSampler(); }
+                return sampler;
+            }
+        }
+
+        /// <summary>the shortest period, and the period of every divider-th sample</summary>
+        public static bool GetSampleTime(IntPtr L, int nType, int nID, ref int nMinPeriod, ref int nActivePeriod)
+        {
+            nMinPeriod = CncDevice.SAMPLE_PERIOD;
+            nActivePeriod = CncDevice.SAMPLE_PERIOD * Sampler(L, nType, nID).Divider;
+            return true;
+        }
+
+        public static bool SetSampleDivider(IntPtr L, int nType, int nID, int nDivider)
+        {
+            if (nDivider < 1) { return false; }
+            Sampler(L, nType, nID).Divider = nDivider;
+            return true;
+        }
+
+        public static bool PutDAQChSetting(IntPtr L, int nType, int nID, int nDAQCh, bool bEnable, int nSelectType, int nMapIndex, int nDataType)
+        {
+            if (nDAQCh < 0 || nDAQCh >= CncDevice.DAQ_CHANNELS) { return false; }
+            Sampler(L, nType, nID).Channels[nDAQCh] = new DaqSampler.TChannel { bEnable = bEnable, nSelectType = nSelectType, nMapIndex = nMapIndex, nDataType = nDataType };
+            return true;
+        }
+
+        public static bool GetDAQChSetting(IntPtr L, int nType, int nID, int nDAQCh, ref bool bEnable, ref int nMapIndex, ref int nDataType)
+        {
+            if (nDAQCh < 0 || nDAQCh >= CncDevice.DAQ_CHANNELS) { return false; }
+            DaqSampler.TChannel channel = Sampler(L, nType, nID).Channels[nDAQCh];
+            bEnable = channel.bEnable;
+            nMapIndex = channel.nMapIndex;
+            nDataType = channel.nDataType;
+            return true;
+        }
+
+        public static bool EnableSampleData(IntPtr L, int nType, int nID, bool bEnable)
+        {
+            Sampler(L, nType, nID).Enabled = bEnable;
+            return true;
+        }
+
+        public static bool EnableDAQChannel(IntPtr L, int nType, int nID, int nDAQCh, bool bEnable)
+        {
+            if (nDAQCh < 0 || nDAQCh >= CncDevice.DAQ_CHANNELS) { return false; }
+            Sampler(L, nType, nID).Channels[nDAQCh].bEnable = bEnable;
+            return true;
+        }
+
+        public static void GetNumDAQChannel(IntPtr L, int nType, int nID, ref int nNumDAQCh)
+        {
+            Sampler(L, nType, nID);
+            nNumDAQCh = CncDevice.DAQ_CHANNELS;
+        }
+
+        /// <summary>runs fnDo on a listener of the controller; false when there is none of that user ID</summary>
+        private static bool OnListener(IntPtr L, int nUserID, Action<CncDevice, CncListener> fnDo)
+        {
+            CncDevice device = Device(L);
+            lock (device)
+            {
+                CncListener listener;
+                if (!device.Listeners.TryGetValue(nUserID, out listener)) { return false; }
+                fnDo(device, listener);
+                return true;
+            }
+        }
+
+        /// <summary>a new listener that keeps up to nBufferSize bytes of caught events; user IDs from 1</summary>
+        public static void Listener_Init(IntPtr L, int nBufferSize, ref int nUserID)
+        {
+            CncDevice device = Device(L);
+            lock (device)
+            {
+                nUserID = device.Listeners.Keys.DefaultIfEmpty().Max() + 1;
+                device.Listeners[nUserID] = new CncListener { BufferSize = nBufferSize };
+            }
+        }
+
+        public static bool Listener_Register(IntPtr L, int nUserID, Cnc.CEvt evt, uint nCatchID, ushort nCatchArg)
+        {
+            return OnListener(L, nUserID, (d, listener) => listener.Registered.Add(Registration(evt, nCatchID, nCatchArg)));
+        }
+
+        public static bool Listener_Unregister(IntPtr L, int nUserID, Cnc.CEvt evt, uint nCatchID, ushort nCatchArg)
+        {
+            bool bFound = false;
+            return OnListener(L, nUserID, (d, listener) => bFound = listener.Registered.Remove(Registration(evt, nCatchID, nCatchArg))) && bFound;
+        }
+
+        private static CncListener.TRegistration Registration(Cnc.CEvt evt, uint nCatchID, ushort nCatchArg)
+        {
+            return new CncListener.TRegistration
+            {
+                nEvtID = evt.nEvtID, nEvtArg = evt.nEvtArg, nStartID = evt.nStartID, nStartArg = evt.nStartArg, nEndID = evt.nEndID, nEndArg = evt.nEndArg,
+                nCatchID = nCatchID, nCatchArg = nCatchArg
+            };
+        }
+
+        public static bool Listener_Deinit(IntPtr L, int nUserID) { return OnListener(L, nUserID, (device, listener) => device.Listeners.Remove(nUserID)); }
+
+        /// <summary>takes up to nMaxReadBytes of the bytes caught since the last call</summary>
+        public static bool Listener_DumpRawData(IntPtr L, int nUserID, int nMaxReadBytes, out byte[] bData)
+        {
+            byte[] data = null;
+            bool bDone = OnListener(L, nUserID, (device, listener) =>
+            {
+                data = listener.Data.Take(nMaxReadBytes).ToArray();
+                listener.Data.RemoveRange(0, data.Length);
+            });
+            bData = data;
+            return bDone;
+        }
+
+        /// <summary>a listener in memory is never dropped, so keeping it alive only asks that it is there</summary>
+        public static bool Listener_KeepAlive(IntPtr L, int nUserID) { return OnListener(L, nUserID, (device, listener) => { }); }
+
+        public static bool PutMakerConfigInfo(IntPtr L, TMakerConfigInfo info)
+        {
+            Device(L).MakerConfig = info;
+            return true;
+        }
+
+        public static bool GetMakerConfigInfo(IntPtr L, ref TMakerConfigInfo info)
+        {
+            info = Device(L).MakerConfig;
+            return true;
+        }
     }
 }

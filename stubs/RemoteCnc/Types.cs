@@ -89,27 +89,62 @@ namespace Calleno.OpenCNC
         WEAR_AXIS, GEOM_AXIS, TOOL_RADIUS, TOOL_RADIUS_WEAR, TOOL_NOSE, RADIUS_GEOM, RADIUS_WEAR, LENGTH_GEOM, LENGTH_WEAR
     }
 
-    /// <summary>the lathe tool table; the stand-in holds no tools yet</summary>
+    /// <summary>the lathe tool table of the controller a link reaches (CncDevice.Tool)</summary>
     public class TLatheToolTable
     {
-        public int GetLength(IntPtr L) { return 0; }
+        public int GetLength(IntPtr L) { return CncDevice.TOOL_COUNT; }
 
         public TLatheTool GetLatheTool(IntPtr L, int nNo)
         {
-            return new TLatheTool { LengthWear = new double[CncDevice.MAX_AXES], LengthGeometry = new double[CncDevice.MAX_AXES] };
+            CncTable<double> table = RemoteCnc.Device(L).Tool;
+            int nAt = nNo * CncDevice.MAX_AXES;
+            return new TLatheTool
+            {
+                LengthWear = table.Dump((int)ToolCompenstation.WEAR_AXIS, nAt, CncDevice.MAX_AXES),
+                LengthGeometry = table.Dump((int)ToolCompenstation.GEOM_AXIS, nAt, CncDevice.MAX_AXES),
+                RadiusGeometry = table[(int)ToolCompenstation.TOOL_RADIUS, nAt],
+                RadiusWear = table[(int)ToolCompenstation.TOOL_RADIUS_WEAR, nAt],
+                ToolNose = (short)table[(int)ToolCompenstation.TOOL_NOSE, nAt]
+            };
         }
 
-        public void PutLatheTool(IntPtr L, TLatheTool tool, int nNo, int nAxisID, ToolCompenstation eField) { }
+        /// <summary>stores the field eField of tool (of axis nAxisID for a wear or geometry length) as tool nNo's</summary>
+        public void PutLatheTool(IntPtr L, TLatheTool tool, int nNo, int nAxisID, ToolCompenstation eField)
+        {
+            double dValue;
+            switch (eField)
+            {
+                case ToolCompenstation.WEAR_AXIS: dValue = tool.LengthWear[nAxisID]; break;
+                case ToolCompenstation.GEOM_AXIS: dValue = tool.LengthGeometry[nAxisID]; break;
+                case ToolCompenstation.TOOL_RADIUS: dValue = tool.RadiusGeometry; break;
+                case ToolCompenstation.TOOL_RADIUS_WEAR: dValue = tool.RadiusWear; break;
+                default: dValue = tool.ToolNose; break;
+            }
+            RemoteCnc.Device(L).Tool[(int)eField, nNo * CncDevice.MAX_AXES + Math.Max(nAxisID, 0)] = dValue;
+        }
     }
 
-    /// <summary>the mill tool table; the stand-in holds no tools yet</summary>
+    /// <summary>the mill tool table of the controller a link reaches (CncDevice.Tool)</summary>
     public class TMillToolTable
     {
-        public int GetLength(IntPtr L) { return 0; }
+        public int GetLength(IntPtr L) { return CncDevice.TOOL_COUNT; }
 
-        public TMillTool GetMillTool(IntPtr L, int nNo) { return new TMillTool(); }
+        public TMillTool GetMillTool(IntPtr L, int nNo)
+        {
+            CncTable<double> table = RemoteCnc.Device(L).Tool;
+            return new TMillTool
+            {
+                RadiusGeometry = table[(int)ToolCompenstation.RADIUS_GEOM, nNo], RadiusWear = table[(int)ToolCompenstation.RADIUS_WEAR, nNo],
+                LengthGeometry = table[(int)ToolCompenstation.LENGTH_GEOM, nNo], LengthWear = table[(int)ToolCompenstation.LENGTH_WEAR, nNo]
+            };
+        }
 
-        public void PutMillTool(IntPtr L, TMillTool tool, int nNo, ToolCompenstation eField) { }
+        /// <summary>stores the field eField of tool as tool nNo's</summary>
+        public void PutMillTool(IntPtr L, TMillTool tool, int nNo, ToolCompenstation eField)
+        {
+            RemoteCnc.Device(L).Tool[(int)eField, nNo] = eField == ToolCompenstation.RADIUS_GEOM ? tool.RadiusGeometry
+                : eField == ToolCompenstation.RADIUS_WEAR ? tool.RadiusWear : eField == ToolCompenstation.LENGTH_GEOM ? tool.LengthGeometry : tool.LengthWear;
+        }
     }
 
     /// <summary>one entry of the operation log</summary>

@@ -9,7 +9,7 @@ namespace CallenoRemote.Tests
     public class RemoteTests
     {
         /// <summary>connects to szIP and enables the axes given as (axis ID, name parameter) pairs</summary>
-        private static CallenoRemoteCNC Open(string szIP, params int[] axes)
+        internal static CallenoRemoteCNC Open(string szIP, params int[] axes)
         {
             CallenoRemoteCNC cnc = new CallenoRemoteCNC(szIP);
             for (int i = 0; i < axes.Length; i += 2)
