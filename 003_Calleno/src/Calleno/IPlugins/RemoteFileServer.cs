@@ -100,12 +100,10 @@ namespace Calleno.IPlugins
         /// <returns> False = 任一檔案傳送失敗; True = 傳送成功</returns>
         public bool SendFilesToDstServer()
         {
-            // The handle slot is allocated before connecting and must be freed on every return
-            // path below.
-            IntPtr Handle = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(IntPtr)));
+            // Connect fills the handle; DisConnect releases it.
+            IntPtr Handle = IntPtr.Zero;
             if (!SucceedToConnectServer(m_ServerIP, ref Handle))
             {
-                Marshal.FreeHGlobal(Handle);
                 return false;
             }
 
@@ -130,7 +128,6 @@ namespace Calleno.IPlugins
                 if (!SucceedSendFileToServer(ref Handle, szDstFilePath, szSrcPath))
                 {
                     APIManager.DisConnect(Handle);
-                    Marshal.FreeHGlobal(Handle);
                     Progress_UploadFile.Update("End", 100);
                     return false;
                 }
@@ -147,7 +144,6 @@ namespace Calleno.IPlugins
                 Progress_UploadFile.Update("End", 100);
 
             APIManager.DisConnect(Handle);
-            Marshal.FreeHGlobal(Handle);
             return true;
         }
 
@@ -157,10 +153,9 @@ namespace Calleno.IPlugins
         /// <returns></returns>
         public bool DeleteFilesInServer()
         {
-            IntPtr Handle = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(IntPtr)));
+            IntPtr Handle = IntPtr.Zero;
             if (!SucceedToConnectServer(m_ServerIP, ref Handle))
             {
-                Marshal.FreeHGlobal(Handle);
                 return false;
             }
 
@@ -169,7 +164,6 @@ namespace Calleno.IPlugins
             if (!bSuccess)
             {
                 APIManager.DisConnect(Handle);
-                Marshal.FreeHGlobal(Handle);
                 return false;
             }
             // An empty listing is reported to the user and counts as failure.
@@ -177,7 +171,6 @@ namespace Calleno.IPlugins
             {
                 ShowMessageBox.Show(m_ServerName + " has no files");
                 APIManager.DisConnect(Handle);
-                Marshal.FreeHGlobal(Handle);
                 return false;
             }
    
@@ -198,12 +191,10 @@ namespace Calleno.IPlugins
             {
                 ShowMessageBox.Show(m_ServerName + " Delete fail, please try again");
                 APIManager.DisConnect(Handle);
-                Marshal.FreeHGlobal(Handle);
                 return false;
             }
 
             APIManager.DisConnect(Handle);
-            Marshal.FreeHGlobal(Handle);
             return bSuccess;
         }
 
@@ -212,9 +203,8 @@ namespace Calleno.IPlugins
         /// </summary>
         public void ServerGetTransferFileList(ref List<SelectFileInfo> SelectItems)
         {
-            // Filling the list always starts from empty; with neither folder nor extension set
-            // nothing is chosen.
-            m_TransferFileList.Clear();
+            // Called once per work folder of a batch, so it adds to the list; with neither
+            // folder nor extension set nothing is chosen.
             if (m_FolderName.Length == 0 && m_FileNameRule.Length == 0)
                 return;
 
@@ -254,11 +244,11 @@ namespace Calleno.IPlugins
         private RemoteFileInformation[] GetServerFilesInfo(string szPath, out bool bResult, ref IntPtr Handle)
         {
             int nBufLen = 0;
-            IntPtr buffer = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(IntPtr)));
+            // The listing buffer belongs to the handle.
+            IntPtr buffer = IntPtr.Zero;
             bResult = APIManager.GetFileList(Handle, szPath, ref buffer, ref nBufLen);
             if (!bResult)
             {
-                Marshal.FreeHGlobal(buffer);
                 return null;
             }
            bResult = GetProcessWhenServerIsDoingSomething(ref Handle);
@@ -296,7 +286,6 @@ namespace Calleno.IPlugins
                 FileIndex++;
             }
 
-            Marshal.FreeHGlobal(buffer);
             return nFileInfo;
         }
 
