@@ -163,6 +163,8 @@ namespace Calleno.IPlugins
         {
             if (null == m_ScrFileSys)
                 return;
+            m_ScrFileSys.OnRefreshStart += new Scr_CallenoFileSystem.RefreshEventHandler(m_ScrFileSys_OnRefreshStart);
+            m_ScrFileSys.OnRefreshFinished += new Scr_CallenoFileSystem.RefreshEventHandler(m_ScrFileSys_OnRefreshFinished);
             //設定NCFileSystem 本機硬碟目錄
             string szCurrPath = GlobalVariable.DataFolder;
             m_ScrFileSys.SetDefaultPath(szCurrPath);
@@ -497,8 +499,6 @@ namespace Calleno.IPlugins
         private void ClassifySelectedFiles()
         {
             this.GetWorkinglistItems();
-            if (m_SelectFileInfoList.Count == 0)
-                return;
             ClassifySelectItemsToLocalOrToRemoteServer(m_SelectFileInfoList);
         }
 
@@ -686,8 +686,7 @@ namespace Calleno.IPlugins
 
 
             // A remote assignment imports exactly one named folder; otherwise the file list's
-            // selection is used. In "get all" mode the selection list stays empty, so the method
-            // returns no folders.
+            // selection is used, or in "get all" mode every folder and file of its folder, once.
             if (szRemoteAssignFolder != "" && m_FileSystemType == EFileSystemType.RemoteAssign)
             {
                 selectedFolders.Add(szRemoteAssignFolder);
@@ -696,6 +695,12 @@ namespace Calleno.IPlugins
             {
                 selectedFolders = m_ScrFileSys.GetSelectFileName();
             }
+            else
+            {
+                foreach (string szEntry in Directory.GetFileSystemEntries(szFolderPath))
+                    selectedFolders.Add(Path.GetFileName(szEntry));
+            }
+            m_isGetAllFile = false;
 
             if (selectedFolders.Count <= 0)
                 return FolderList;
@@ -752,9 +757,6 @@ namespace Calleno.IPlugins
                 }
             }
 
-            // The get-all flag is cleared only when the selection was not empty; an early return
-            // above leaves it set.
-            m_isGetAllFile = false;
             return FolderList;
         }
 
@@ -771,6 +773,8 @@ namespace Calleno.IPlugins
         private void ClassifySelectItemsToLocalOrToRemoteServer(List<WorkFolder> SelectedFolders)
         {
             m_SelectFileToLocalController.Clear();
+            foreach (RemoteFileServer server in GlobalVariable.FileServerList)
+                server.TransferFileList.Clear();
             if (false == GlobalVariable.bEnableM2MTransferFile)
             {
                 // With remote transfer disabled, the local list becomes the same list object as
@@ -905,12 +909,11 @@ namespace Calleno.IPlugins
             string szBackFaceFix = GlobalVariable.Params.szBackFaceFixName;
             string szFrontFaceFix = GlobalVariable.Params.szFrontFaceFixName;
 
-            // Returns null when both face strings are empty. SortNCToTwoWorkStation then iterates
-            // that null list.
+            // With both face strings empty the files keep their order.
             if (szBackFaceFix == string.Empty && szFrontFaceFix == string.Empty)
             {
                 ShowMessageBox.Show(" Error Setting, Face String are all empty, please check and revise ");
-                return null;
+                return NCList;
             }
 
             // 先将所有档案分类 一份正面 一份背面 
@@ -1272,9 +1275,9 @@ namespace Calleno.IPlugins
 
             for (int i = 0; i < LabelInfoList.Count; i++)
             {
-                // This is a case-sensitive substring match, so the labels for "NC1" also include
-                // the labels for "NC10" or "NC11".
-                if (LabelInfoList[i].FileName.IndexOf(szNCFileNameWithNoExtension) >= 0)
+                // The NC name must not go on in the label's name: "NC1_2.jpg" is of "NC1", "NC10_2.jpg" is not.
+                int nPos = LabelInfoList[i].FileName.IndexOf(szNCFileNameWithNoExtension, StringComparison.OrdinalIgnoreCase);
+                if (nPos >= 0 && !char.IsLetterOrDigit(LabelInfoList[i].FileName, nPos + szNCFileNameWithNoExtension.Length))
                 {
                     retLabels.Add(LabelInfoList[i].FileName);
                 }
