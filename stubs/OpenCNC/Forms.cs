@@ -117,6 +117,13 @@ namespace Calleno.OpenCNC.Forms
             ctl.Focus();
         }
 
+        /// <summary>an operator's edit, for tests and tries: the editor gets the focus and a value, and is left</summary>
+        public void EditComponent(string szName, string szValue)
+        {
+            SetFocusTo(szName);
+            CloseEditor(m_Control[szName], szValue);
+        }
+
         private void AddComponent(XmlElement ele)
         {
             Control ctl;

@@ -75,8 +75,8 @@ namespace WorkRecord
         {
             m_CurRecordDataBuff = m_ListRecordDataBuff_1;
             m_timer = new System.Windows.Forms.Timer();
-            m_timer.Enabled = false;
-            // 1,200,000 ms is a 20-minute flush period; the timer starts disabled here.
+            m_timer.Enabled = true;
+            // 1,200,000 ms is a 20-minute flush period.
             m_timer.Interval = 1200000;
             m_timer.Tick += new EventHandler(m_timer_Tick);
         }

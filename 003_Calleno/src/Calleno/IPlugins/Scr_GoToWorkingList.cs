@@ -80,7 +80,6 @@ namespace Calleno.IPlugins
             lstDevice.Add(new CncDeviceObject(EDevice_Type.CncDevice, (int)ECNC_Device.WorkingList));
             lstDevice.Add(new CncDeviceObject(EDevice_Type.CncDevice, (int)ECNC_Device.WorkRequest));
             Cnc.RegisterDeviceBuffer(m_OCBrowser.Handle, lstDevice);
-            m_OCBrowser.RegisterPageUpdateInfo();
         }
         protected override void UnRegisterPollingDevice()
         {
@@ -430,7 +429,7 @@ namespace Calleno.IPlugins
         {
             string szFocusName = m_OCBrowser.FocusName;
             int nLabelComponentNumber = GetComponentNumber(szFocusName);
-            string szLabelName = m_OCBrowser.ComponentProperty["Lab_LabelPicName_" + nLabelComponentNumber + ".caption"];
+            string szLabelName = m_OCBrowser.ComponentProperty["Lab_LabelPicName_" + nLabelComponentNumber + ".value"];
 
             //Show label name on second panel
             m_OCBrowser.ComponentProperty["Lab_LabelName.caption"] = szLabelName;
@@ -694,7 +693,7 @@ namespace Calleno.IPlugins
             for (int nRow = 1; nRow <= m_nPanelRow; nRow++)
             {
                 m_OCBrowser.ComponentProperty["ListInput_PanelState_" + nRow + ".value"] = "0";
-                m_OCBrowser.ComponentProperty["Lab_Station_" + nRow + ".value"] = "0";
+                m_OCBrowser.ComponentProperty["Inp_Station_" + nRow + ".value"] = "0";
             }
             for (int nRow = 1; nRow <= m_nLabelRow; nRow++)
             {
@@ -841,7 +840,7 @@ namespace Calleno.IPlugins
             int nWorkStation = GetWorkStationNum();
             // A new sheet starts with repeat count 1 and state "0". It is added only in memory
             // here, and the editor-close handler that calls this method saves the list afterwards.
-            SheetInfo aSheetInfo = new SheetInfo(szScanInput,"","","","", 1, nWorkStation, "0", szSheetInfoFile);
+            SheetInfo aSheetInfo = new SheetInfo(szFilename,"","","","", 1, nWorkStation, "0", szSheetInfoFile);
             GlobalVariable.PanelInfoList.Add(aSheetInfo);
 
             CncFileSyncer Syncer = new CncFileSyncer();
@@ -849,8 +848,9 @@ namespace Calleno.IPlugins
         }
         /// <summary>
         /// Reports whether the file can be found. A file found at the given path as is returns an
-        /// empty work index. Otherwise each subfolder of the data folder is tried, newest first.
-        /// The first folder that holds the file wins, and its folder name becomes the work index.
+        /// empty work index. Otherwise the NC folder of each subfolder of the data folder is tried,
+        /// newest first. The first folder that holds the file wins, and its folder name becomes the
+        /// work index.
         /// </summary>
         private bool FindFileInFolders(string szFilename,out string szWorkIndex)
         {
@@ -867,7 +867,7 @@ namespace Calleno.IPlugins
 
             for (int i = 0; i < sortdirs.Count; i++)
             {
-                var file = System.IO.Path.Combine(sortdirs[i].FullName, szFilename);
+                var file = System.IO.Path.Combine(sortdirs[i].FullName, GlobalVariable.NCSubFolderName, szFilename);
                 if (System.IO.File.Exists(file))
                 {
                     szWorkIndex = sortdirs[i].Name;

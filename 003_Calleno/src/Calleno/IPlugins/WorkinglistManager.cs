@@ -247,7 +247,7 @@ namespace Calleno.IPlugins
             return true;
         }
         /// <summary>
-        /// return labelNumber/labelRow + 1
+        /// return the pages that labelNumber labels fill at labelRow a page
         /// </summary>
         /// <param name="LabelList"></param>
         /// <returns></returns>
@@ -262,7 +262,7 @@ namespace Calleno.IPlugins
                 return 1;
             else
             {
-                nLabelPageSize = (LabelNumber / nLabelRow) + 1;
+                nLabelPageSize = (LabelNumber - 1) / nLabelRow + 1;
                 return nLabelPageSize;
             }
         }
@@ -276,8 +276,8 @@ namespace Calleno.IPlugins
                 return 1;
             else
             {
-                // Same rule as the label count, e.g. 7 panels at 3 rows gives 7 / 3 + 1 = 3.
-                nPanelPageSize = PanelCount / nPanelRow + 1;
+                // Same rule as the label count, e.g. 7 panels at 3 rows give 3 pages, 6 give 2.
+                nPanelPageSize = (PanelCount - 1) / nPanelRow + 1;
                 return nPanelPageSize;
             }
         }
