@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using Calleno.OpenCNC;
+using ICSharpCode.SharpZipLib.Checksum;
 
 namespace Calleno.MMICommon.Tools
 {
@@ -108,8 +109,6 @@ namespace Calleno.MMICommon.Tools
 
         public static class File
         {
-            private static uint[] m_CrcTable;
-
             /// <summary>false when the source is missing, or the destination exists and bFailIfExist is set</summary>
             public static bool CopyFile(string szSrc, string szDst, bool bFailIfExist, bool bCreateDir)
             {
@@ -166,24 +165,13 @@ namespace Calleno.MMICommon.Tools
                 return System.IO.Path.GetDirectoryName(szPath);
             }
 
-            /// <summary>the CRC-32 of a file as 8 hex digits</summary>
+            /// <summary>the CRC-32 of a file as 8 hex digits (SharpZipLib's Crc32)</summary>
             public static bool GetCRC(string szPath, ref string szCRC)
             {
                 if (!System.IO.File.Exists(szPath)) { return false; }
-                if (m_CrcTable == null)
-                {
-                    uint[] table = new uint[256];
-                    for (uint n = 0; n < 256; n++)
-                    {
-                        uint c = n;
-                        for (int k = 0; k < 8; k++) { c = (c & 1) != 0 ? 0xEDB88320 ^ (c >> 1) : c >> 1; }
-                        table[n] = c;
-                    }
-                    m_CrcTable = table;
-                }
-                uint crc = 0xFFFFFFFF;
-                foreach (byte b in System.IO.File.ReadAllBytes(szPath)) { crc = m_CrcTable[(crc ^ b) & 0xFF] ^ (crc >> 8); }
-                szCRC = (crc ^ 0xFFFFFFFF).ToString("X8");
+                Crc32 crc = new Crc32();
+                crc.Update(System.IO.File.ReadAllBytes(szPath));
+                szCRC = crc.Value.ToString("X8");
                 return true;
             }
         }

@@ -85,11 +85,6 @@ namespace Calleno.OpenCNC
     /// <summary>the CNC's disks: one folder named by CNC_DIR, under which a CNC path such as \DiskA\x resolves</summary>
     public static class CncDisk
     {
-        public static string Root
-        {
-            get { return CncFileCopy.LocalPath(""); }
-        }
-
         /// <summary>the local path of a CNC path; a drive letter such as C: is dropped (CncFileCopy, shared with the remote-CNC stand-in)</summary>
         public static string Resolve(string szCncPath)
         {

@@ -53,19 +53,6 @@ namespace Calleno.Tests
             return scr.Controls.OfType<OCBrowser>().Single();
         }
 
-        /// <summary>answers each message box with OK, from the box's own message loop, until disposed</summary>
-        private static Timer AnswerBoxesOK()
-        {
-            Timer tmr = new Timer() { Interval = 50 };
-            tmr.Tick += delegate
-            {
-                Form box = Application.OpenForms.OfType<Frm_MMIMessageBox>().FirstOrDefault();
-                if (box != null) { box.DialogResult = DialogResult.OK; }
-            };
-            tmr.Start();
-            return tmr;
-        }
-
         private static void WaitFor(Func<bool> cond)
         {
             Stopwatch sw = Stopwatch.StartNew();
@@ -101,12 +88,12 @@ namespace Calleno.Tests
             Assert.Equal(new[] { "P2.nc:1:1:0", "P1.nc:2:3:1", "P3.nc:1:1:0", "P4.nc:1:0:4" },
                          LoadList().Take(4).Select(s => s.PlateID + ":" + s.Station + ":" + s.nPanelRepeatTimes + ":" + s.PanelState));
 
-            using (AnswerBoxesOK())
+            using (new Boxes())
             {
                 scr.DoAction("DoResetAllPanel");
             }
             Assert.All(LoadList(), s => Assert.Equal("0:1", s.PanelState + ":" + s.nPanelRepeatTimes));
-            using (AnswerBoxesOK())
+            using (new Boxes())
             {
                 scr.DoAction("DoClearItems");
             }
@@ -137,7 +124,7 @@ namespace Calleno.Tests
             Directory.SetLastWriteTime(Path.Combine(CncDir.NC, "ScanOld"), new DateTime(2000, 1, 1));
             Scr_GoToWorkingList scr;
             OCBrowser br = ShowScreen(out scr);
-            using (AnswerBoxesOK())
+            using (new Boxes())
             {
                 br.EditComponent("Inp_ScanInput", "SCAN7");
                 Assert.Equal("SCAN7.nc:ScanNew", string.Join(",", LoadList().Select(s => s.PlateID + ":" + s.WorkIndex)));
