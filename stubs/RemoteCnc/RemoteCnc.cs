@@ -3,7 +3,8 @@
 // read back; every value starts at 0, empty or vacant, nothing is canned. Options are off
 // (isOptionEnabled answers not enabled) and the use-time calls refuse. RemoteCnc.Device(ip) hands
 // tests and tries the controller at ip, to set what its operator or machine would (mode, machine
-// type, alarms, the operation log, the devices on its bus, CNC events, ...). Its disks are the folder
+// type, alarms, the operation log, the devices on its bus, CNC events, the parameter schema, the language
+// texts, the platform name and module versions, ...). Its disks are the folder
 // CNC_DIR (CncFileCopy): the NC files are in \DiskA\OpenCnc\Ncfiles, the system folder is \DiskA\OpenCnc.
 // Setting: CNC_SERIAL_NO (the serial number of each controller).
 using System;
@@ -103,6 +104,12 @@ namespace Calleno.OpenCNC
         public readonly Dictionary<long, DaqSampler> Samplers = new Dictionary<long, DaqSampler>();
         public readonly Dictionary<int, CncListener> Listeners = new Dictionary<int, CncListener>();
         public TMakerConfigInfo MakerConfig = new TMakerConfigInfo { Model = "", MachSN = "", Date = "", DevSN = "", Phone = "" };
+        /// <summary>the parameters' numbers, titles and bounds, and the texts of the language tables by key; lock the device to use them</summary>
+        public readonly List<TParamSpec> ParamSchema = new List<TParamSpec>();
+        public readonly Dictionary<string, string> Texts = new Dictionary<string, string>();
+        /// <summary>the main board's platform name, and the version of each module (module 0 is the CNC's)</summary>
+        public string PlatformName = "";
+        public readonly List<TVersionInfo> Versions = new List<TVersionInfo>();
 
         public void RaiseAlarm(TAlarmInfo alarm)
         {
@@ -275,7 +282,7 @@ namespace Calleno.OpenCNC
 
         public static class Hardware
         {
-            public static string MainBoardPlatformName(IntPtr L) { return "RemoteCnc stand-in"; }
+            public static string MainBoardPlatformName(IntPtr L) { return Device(L).PlatformName; }
         }
 
         /// <summary>the use-time licence: the stand-in never grants time nor takes a password</summary>
@@ -349,11 +356,11 @@ namespace Calleno.OpenCNC
                 return 0;
             }
 
-            /// <summary>the parameters' titles and bounds: the stand-in holds none</summary>
+            /// <summary>the parameters' titles and bounds</summary>
             public static TParamSpec[] GetSchema(IntPtr L)
             {
-                Device(L);
-                return new TParamSpec[0];
+                CncDevice device = Device(L);
+                lock (device) { return device.ParamSchema.ToArray(); }
             }
         }
 
@@ -417,17 +424,19 @@ namespace Calleno.OpenCNC
             }
         }
 
-        /// <summary>the version of each module; module 0 is this stand-in</summary>
+        /// <summary>the version of each module, or null when the controller holds none</summary>
         public static TVersionInfo[] GetVersionInfo(IntPtr L)
         {
-            Version version = typeof(RemoteCnc).Assembly.GetName().Version;
-            return new TVersionInfo[] { new TVersionInfo { nFileMajorPart = version.Major, nFileMinorPart = version.Minor, nFileBuildPart = version.Build, nFilePrivatePart = version.Revision } };
+            CncDevice device = Device(L);
+            lock (device) { return device.Versions.Count == 0 ? null : device.Versions.ToArray(); }
         }
 
-        /// <summary>the text of a key in the controller's language tables: the stand-in holds none</summary>
+        /// <summary>the text of a key in the controller's language tables; "" for a key they do not hold</summary>
         public static string RemoteLookup(IntPtr L, string szKey)
         {
-            return "";
+            CncDevice device = Device(L);
+            string szText;
+            lock (device) { return device.Texts.TryGetValue(szKey, out szText) ? szText : ""; }
         }
 
         public static void GetRemoteDate(IntPtr L, ref RemoteTime time)

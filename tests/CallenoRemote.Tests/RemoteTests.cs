@@ -49,6 +49,11 @@ namespace CallenoRemote.Tests
             Assert.Equal(0, cnc.READ_information(out nAxes, out szModel, out nMaxAxes, out szMachine, out szVersion, out names));
             Assert.Equal(new[] { "X", "Z2" }, names);
             Assert.Equal(2, nAxes);
+            Assert.Equal("", szVersion);
+            RemoteCnc.Device("127.0.0.12").PlatformName = "board";
+            RemoteCnc.Device("127.0.0.12").Versions.Add(new TVersionInfo { nFileMajorPart = 1, nFileMinorPart = 2, nFileBuildPart = 3 });
+            cnc.READ_information(out nAxes, out szModel, out nMaxAxes, out szMachine, out szVersion, out names);
+            Assert.Equal(new[] { "1.2.3", "board" }, new[] { szVersion, cnc.MainBoardPlatformName });
         }
 
         [Fact]
@@ -84,12 +89,14 @@ namespace CallenoRemote.Tests
             DateTime time = new DateTime(2026, 1, 2, 3, 4, 5);
             RemoteCnc.Device("127.0.0.14").RaiseAlarm(new TAlarmInfo { Time = time, ClassID = EAlarmClassID.Servo, AlarmID = 26, ObjectID = 1, HintText = "hint" });
             RemoteCnc.Device("127.0.0.14").RaiseAlarm(new TAlarmInfo { Time = time, ClassID = EAlarmClassID.Operation, AlarmID = 15, ObjectID = 1205 });
+            RemoteCnc.Device("127.0.0.14").Texts["MMI::Alarm::Axis"] = " axis ";
+            RemoteCnc.Device("127.0.0.14").Texts["AlarmMsg::Servo::ID=1Ah"] = "overload";
             bool bAlarm;
             string[] messages;
             DateTime[] times;
             Assert.Equal(0, cnc.READ_alm_current(out bAlarm, out messages, out times));
             Assert.True(bAlarm);
-            Assert.Equal(new[] { "Servo  1Ah  Xhint ", "Operation  15  (O12~O17)  " }, messages);
+            Assert.Equal(new[] { "Servo  1Ah  X axis hint overload", "Operation  15  (O12~O17)  " }, messages);
             Assert.Equal(0, cnc.READ_alm_history(out messages, out times));
             Assert.Equal(new[] { time, time }, times);
         }
@@ -130,8 +137,14 @@ namespace CallenoRemote.Tests
             Assert.Equal(10000, nMax);
             int[] index;
             string[] context, bound;
+            RemoteCnc.Device("127.0.0.17").ParamSchema.AddRange(new[] { new TParamSpec { No = 10000, Title = "speed", LBound = 0, UBound = 100 },
+                new TParamSpec { No = 21, Title = "axis", LBound = -1, UBound = 1 } });
             Assert.Equal(0, cnc.READ_param_schema(out index, out values, out context, out bound, out nCount));
-            Assert.Equal(0, nCount);
+            Assert.Equal(2, nCount);
+            Assert.Equal(new[] { 10000, 21 }, index);
+            Assert.Equal(new[] { 42, 0 }, values);
+            Assert.Equal(new[] { "speed", "axis" }, context);
+            Assert.Equal(new[] { "0~100", "-1~1" }, bound);
         }
 
         [Fact]
