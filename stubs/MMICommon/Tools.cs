@@ -109,12 +109,12 @@ namespace Calleno.MMICommon.Tools
 
         public static class File
         {
-            /// <summary>false when the source is missing, or the destination exists and bFailIfExist is set</summary>
-            public static bool CopyFile(string szSrc, string szDst, bool bFailIfExist, bool bCreateDir)
+            /// <summary>false when the source is missing, or the destination exists and bFailIfExist is set;
+            /// the destination's folder is made when missing (the callers say nothing of bFlag, which changes nothing)</summary>
+            public static bool CopyFile(string szSrc, string szDst, bool bFailIfExist, bool bFlag)
             {
                 if (!System.IO.File.Exists(szSrc) || (bFailIfExist && System.IO.File.Exists(szDst))) { return false; }
-                if (bCreateDir) { Directory.CreateDirectory(Path(szDst)); }
-                else if (!Directory.Exists(Path(szDst))) { return false; }
+                Directory.CreateDirectory(Path(szDst));
                 System.IO.File.Copy(szSrc, szDst, true);
                 return true;
             }

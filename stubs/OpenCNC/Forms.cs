@@ -113,14 +113,15 @@ namespace Calleno.OpenCNC.Forms
         {
             Control ctl;
             if (!m_Control.TryGetValue(szName, out ctl)) { return; }
-            m_szFocusName = ctl.Name;
             ctl.Focus();
+            m_szFocusName = ctl.Name;
         }
 
-        /// <summary>an operator's edit, for tests and tries: the editor gets the focus and a value, and is left</summary>
+        /// <summary>an operator's edit, for tests and tries: the editor gets the focus and shows a value, and is closed</summary>
         public void EditComponent(string szName, string szValue)
         {
             SetFocusTo(szName);
+            SetProperty(szName + ".Value", szValue);
             CloseEditor(m_Control[szName], szValue);
         }
 

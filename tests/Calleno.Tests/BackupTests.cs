@@ -36,7 +36,7 @@ namespace Calleno.Tests
             CrossBackupConfig config = new CrossBackupConfig();
             config.Cnc2Pc.Add(new Batch("Programs", new List<BackupLocation> { new BackupLocation(@"\DiskA\NC\O1.nc", m_szCnc + @"\O1.nc") },
                                         new List<BackupLocation> { new BackupLocation(@"\DiskA\NC\Work", m_szCnc + @"\Work") }));
-            config.Pc2Cnc.Add(new Batch("Settings", new List<BackupLocation> { new BackupLocation("one.txt", @"\DiskA\one.txt") },
+            config.Pc2Cnc.Add(new Batch("Settings", new List<BackupLocation> { new BackupLocation("one.txt", @"\DiskC\Sub\one.txt") },
                                         new List<BackupLocation> { new BackupLocation("Settings", @"\DiskA\SysData\Settings") }));
             config.CreateConfig(Path.Combine(m_szPc, "CrossBackup.xml"));
             CrossBackup backup = new CrossBackup(Path.Combine(m_szPc, "CrossBackup.xml"));
@@ -76,7 +76,7 @@ namespace Calleno.Tests
             Assert.Equal("Software.package_" + szCRC + ".zip", Path.GetFileName(szPackage));
             using (ZipFile zip = new ZipFile(szPackage))
             {
-                Assert.Equal(new[] { "DiskA/SysData/Settings/Sub/p.xml", "DiskA/one.txt", "OpenInstallerConfigurationFile.xml" },
+                Assert.Equal(new[] { "DiskA/SysData/Settings/Sub/p.xml", "DiskC/Sub/one.txt", "OpenInstallerConfigurationFile.xml" },
                              zip.Cast<ZipEntry>().Select(e => e.Name).OrderBy(s => s, StringComparer.Ordinal));
             }
         }

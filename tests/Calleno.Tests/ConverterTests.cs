@@ -179,7 +179,7 @@ namespace Calleno.Tests
         [Fact]
         public void TwoStationSortPairsFacesAndKeepsTheOrderWithoutFaceNames()
         {
-            string szUsb = Usb("P1B.nc", "P1F.nc", "P2B.nc", "P2F.nc");
+            string szUsb = Usb("P0B.nc", "P1B.nc", "P1F.nc", "P2B.nc", "P2F.nc");
             GlobalVariable.Params.bEnableDoubleWorkStationSort = true;
             GlobalVariable.Params.ENCfileNameWay = EDoubleWorkStationFileName.WithSuffixName;
             try
@@ -191,13 +191,13 @@ namespace Calleno.Tests
                     GlobalVariable.Params.szBackFaceFixName = "B";
                     conv.Do("DoSelectAllFiles");
                     conv.Do("DoImportFilesAndGenerateXml");
-                    Assert.Equal(new[] { "P1B.nc@1", "P2B.nc@2", "P1F.nc@1", "P2F.nc@2" }, Plates());
+                    Assert.Equal(new[] { "P1B.nc@1", "P2B.nc@2", "P1F.nc@1", "P2F.nc@2", "P0B.nc@1" }, Plates());
 
                     GlobalVariable.Params.szFrontFaceFixName = "";
                     GlobalVariable.Params.szBackFaceFixName = "";
                     conv.Do("DoSelectAllFiles");
                     Assert.Contains(conv.Do("DoImportFilesAndGenerateXml"), m => m.Contains("Face String are all empty"));
-                    Assert.Equal(new[] { "P1B.nc@1", "P1F.nc@2", "P2B.nc@1", "P2F.nc@2" }, Plates());
+                    Assert.Equal(new[] { "P0B.nc@1", "P1B.nc@2", "P1F.nc@1", "P2B.nc@2", "P2F.nc@1" }, Plates());
                 }
             }
             finally

@@ -214,7 +214,9 @@ namespace Calleno.Tests
             StartRemoteActions(out br);
             DropRemoteAction("<RemoteActionData><AssignWorkinglistFolder>Remote1</AssignWorkinglistFolder></RemoteActionData>", 0);
             WaitFor(() => !File.Exists(GlobalVariable.SZRemoteActionDataPath));
-            Assert.Equal(new[] { "RA1.nc", "RA2.nc" }, LoadList().Select(s => s.PlateID).OrderBy(s => s));
+            List<SheetInfo> list = LoadList();
+            Assert.Equal(new[] { "RA1.nc", "RA2.nc" }, list.Select(s => s.PlateID).OrderBy(s => s));
+            Assert.True(list.All(s => File.Exists(Path.Combine(CncDir.NC, s.WorkIndex, "NC", s.PlateID)) && File.Exists(Path.Combine(CncDir.NC, "NcTemp", s.PlateID))));
             Assert.Equal("2", br.ComponentProperty["Lab_TotalPanel.Caption"]);
         }
 

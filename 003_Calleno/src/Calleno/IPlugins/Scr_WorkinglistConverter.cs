@@ -504,9 +504,10 @@ namespace Calleno.IPlugins
 
         private void CopySelectedFiles()
         {
-            // Files are copied only when importing from an external device, or when sending is
-            // enabled for list output. A plain local import just reorganises the working list.
-            if ((m_FileSystemType == EFileSystemType.ImportFromExternal) ||
+            // Files are copied when importing from an external device or on a remote assignment
+            // (both take a timestamp work folder), or when sending is enabled for list output. A
+            // plain local import just reorganises the working list.
+            if ((m_FileSystemType == EFileSystemType.ImportFromExternal) || (m_FileSystemType == EFileSystemType.RemoteAssign) ||
                 (GlobalVariable.Params.bEnableSendFileWhileOutputList))
             {
                 bool b = CopyFilesToDestination();
@@ -944,26 +945,19 @@ namespace Calleno.IPlugins
             // 从正面钣料盘开始 依序 配对 背面钣料盘 
             for (int i = 0; i < FrontFaceList.Count; i++)
             {
-                string frontFileNameTrimBackface = "";
-                string backFileNameTrimFrontface = "";
-                // Only the head of the back-face list is compared with each front file, in order.
-                // A back file that never matches blocks all later matches, and unmatched back
-                // files are not added to the result.
-                if (BackFaceList.Count > 0)
-                {
-                    frontFileNameTrimBackface = Calleno.MMICommon.Tools.Disk.File.Name(BackFaceList[0].FileName);
-                    backFileNameTrimFrontface = SubPreSufFixFileName(frontFileNameTrimBackface, out szTempBackOrFrontFace);
-                }
                 string noMacthFrontFace = Calleno.MMICommon.Tools.Disk.File.Name(FrontFaceList[i].FileName);
                 string curFrontNoBackFace = SubPreSufFixFileName(noMacthFrontFace, out szTempBackOrFrontFace);
+                // Each front file takes the back file of the same trimmed name, wherever it stands
+                // in the back-face list.
+                int nBackFace = BackFaceList.FindIndex(back => SubPreSufFixFileName(Calleno.MMICommon.Tools.Disk.File.Name(back.FileName), out szTempBackOrFrontFace) == curFrontNoBackFace);
 
                 // 正反面 料号相同的话 钣料盘顺序 也必须相同
-                if (backFileNameTrimFrontface == curFrontNoBackFace)
+                if (nBackFace >= 0)
                 {
                     // A matched pair is emitted back face first, then front face.
-                    wareingList.Add(BackFaceList[0]);
+                    wareingList.Add(BackFaceList[nBackFace]);
                     wareingList.Add(FrontFaceList[i]);
-                    BackFaceList.RemoveAt(0);
+                    BackFaceList.RemoveAt(nBackFace);
                 }
                 else
                 {
@@ -971,6 +965,8 @@ namespace Calleno.IPlugins
                 }
             }
 
+            // The back files that match no front file follow the pairs.
+            wareingList.AddRange(BackFaceList);
             return wareingList;
         }
 
