@@ -135,8 +135,15 @@ namespace OCAPIServer
                     byte[] recvBytes = new byte[64];
                     int len = m_listenSocket.ReceiveFrom(recvBytes, ref ClientEP2);
                     string szClientAddress = System.Text.Encoding.UTF8.GetString(recvBytes, 0, len);
-                    //send serial 
-                    this.SendSerialNumBack(szClientAddress);
+                    //send serial (a bad or unreachable address ends this answer, not the listener)
+                    try
+                    {
+                        this.SendSerialNumBack(szClientAddress);
+                    }
+                    catch (Exception e)
+                    {
+                        ServerLog.API.LogMsg(string.Format("send serial number to {0} failed, Message:{1}", szClientAddress, e.Message));
+                    }
                 }
             }
             catch
@@ -228,21 +235,27 @@ namespace OCAPIServer
 
             //new a tcp connection
             Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-            IPAddress ip = IPAddress.Parse(szIPAddress);
-            int port = int.Parse(Port);
-            IPEndPoint point = new IPEndPoint(ip, port);
-            EndPoint ep = point;
-            ServerLog.API.LogMsg("Connect...");
-            socket.Connect(ep);
+            try
+            {
+                IPAddress ip = IPAddress.Parse(szIPAddress);
+                int port = int.Parse(Port);
+                IPEndPoint point = new IPEndPoint(ip, port);
+                EndPoint ep = point;
+                ServerLog.API.LogMsg("Connect...");
+                socket.Connect(ep);
 
-            //Get serial number
-            byte[] bytes = System.Text.Encoding.ASCII.GetBytes(Cnc.OptionProtect.SerialNo);
-            socket.Send(bytes);
+                //Get serial number
+                byte[] bytes = System.Text.Encoding.ASCII.GetBytes(Cnc.OptionProtect.SerialNo);
+                socket.Send(bytes);
 
-            ServerLog.API.LogMsg(string.Format("Send serial number to IP: {0}:{1}", ip, port));//for debug
+                ServerLog.API.LogMsg(string.Format("Send serial number to IP: {0}:{1}", ip, port));//for debug
 
-            socket.Shutdown(SocketShutdown.Both); 
-            socket.Close();        
+                socket.Shutdown(SocketShutdown.Both); 
+            }
+            finally
+            {
+                socket.Close();        
+            }
         }
         #endregion
     }

@@ -80,7 +80,9 @@ namespace OCAPIServer
                 pair.Key.RoutineStop();
                 pair.Value.Join();
             }
+            m_mutServiceDic.WaitOne();//a service thread that ends now may be enumerating the listen routines
             m_ListenRoutineDictionary.Clear();
+            m_mutServiceDic.ReleaseMutex();
             ServerLog.API.LogMsg("all listen routine close done");
 
             //avoid call back in the closure time
@@ -124,17 +126,15 @@ namespace OCAPIServer
         #region event handler
         private void TCPServer_ServiceStartEvent(object sender, EventArgs e)
         {
-            if (m_ClientNum == 0)
+            if (Interlocked.Increment(ref m_ClientNum) == 1)
             {
                 Cnc.PLC.SBit[(int)ESbit.Bit99_ApiHttpConnect] = (byte)Calleno.OpenCNC.EBit.ON;
             }
-            ++m_ClientNum;        
         }
 
         private void TCPServer_ServiceStopEvent(object sender, EventArgs e)
         {
-            --m_ClientNum;
-            if (m_ClientNum == 0)
+            if (Interlocked.Decrement(ref m_ClientNum) == 0)
             {
                 Cnc.PLC.SBit[(int)ESbit.Bit99_ApiHttpConnect] = (byte)Calleno.OpenCNC.EBit.OFF;
             }
@@ -181,6 +181,7 @@ namespace OCAPIServer
                 return;
 
             //remove all the reference in all TCPListener
+            m_mutServiceDic.WaitOne();
             foreach (KeyValuePair<ListenComponent, Thread> pair in m_ListenRoutineDictionary)
             {
                 pair.Key.RemoveServiceEvent(tcpService);
@@ -188,7 +189,6 @@ namespace OCAPIServer
 
             tcpService.Dispose();
 
-            m_mutServiceDic.WaitOne();
             m_ServiceDictionary.Remove(tcpService);
             m_mutServiceDic.ReleaseMutex();
         }

@@ -286,10 +286,12 @@ namespace OCAPIServer
             {
                 return;
             }
-            // A socket that is already disconnected is left as is, and no closed message is logged
-            // for it.
+            // A socket that is already disconnected needs no shutdown: it is only closed, and no
+            // closed message is logged for it.
             if (!m_WorkSocket.Connected)
             {
+                m_WorkSocket.Close();
+                m_WorkSocket = null;
                 return;
             }
 

@@ -228,26 +228,32 @@ namespace OCAPIServer.Tests
         public void UdpDatagramMakesTheServerSendItsSerialNumberBack()
         {
             Environment.SetEnvironmentVariable("CNC_SERIAL_NO", "SN-42");
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
             UDPServer server = new UDPServer();
             server.Start();
             try
             {
-                byte[] address = Encoding.UTF8.GetBytes("127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
+                byte[] noColon = Encoding.UTF8.GetBytes("127.0.0.1");
                 using (UdpClient client = new UdpClient())
                 {
-                    Assert.True(StartTests.WaitFor(() => client.Send(address, address.Length, "127.0.0.1", 8000) > 0 && listener.Pending()));
-                }
-                using (Socket socket = listener.AcceptSocket())
-                {
-                    Assert.Equal("SN-42", Encoding.ASCII.GetString(Receive(socket, 5)));
+                    // after a datagram without a colon the listener still answers the next one
+                    for (int i = 0; i < 2; ++i)
+                    {
+                        TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+                        listener.Start();
+                        byte[] address = Encoding.UTF8.GetBytes("127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
+                        Assert.True(StartTests.WaitFor(() => client.Send(address, address.Length, "127.0.0.1", 8000) > 0 && listener.Pending()));
+                        using (Socket socket = listener.AcceptSocket())
+                        {
+                            Assert.Equal("SN-42", Encoding.ASCII.GetString(Receive(socket, 5)));
+                        }
+                        listener.Stop();
+                        client.Send(noColon, noColon.Length, "127.0.0.1", 8000);
+                    }
                 }
             }
             finally
             {
                 server.Stop();
-                listener.Stop();
                 Environment.SetEnvironmentVariable("CNC_SERIAL_NO", null);
             }
         }
