@@ -294,7 +294,7 @@ namespace Calleno.Remote
         {
             szCncData = "";
             nResult = 0;
-            return (this.IsConnected ? m_RemoteObj.RequestUTChannel(szToken, out nResult, out szCncData) : ((short)ErrorCode.NormalTermination));
+            return (this.IsConnected ? m_RemoteObj.RequestUTChannel(szToken, out nResult, out szCncData) : ((short)ErrorCode.SocketError));
         }
 
         /// <summary>
@@ -306,7 +306,7 @@ namespace Calleno.Remote
         public short Read_UTChannelState(string nDeviceID, out int nState)
         {
             nState = 0;
-            return (this.IsConnected ? m_RemoteObj.GetUTChannelState(nDeviceID, out nState) : ((short)ErrorCode.NormalTermination));
+            return (this.IsConnected ? m_RemoteObj.GetUTChannelState(nDeviceID, out nState) : ((short)ErrorCode.SocketError));
         }
 
         /// <summary>
@@ -635,6 +635,7 @@ namespace Calleno.Remote
             }
             catch
             {
+                return (short)ErrorCode.SocketError;
             }
             return (short)ErrorCode.NormalTermination;
         }
@@ -1606,7 +1607,7 @@ namespace Calleno.Remote
 
             if (nType < 0 || nType != PlcType)
             {
-                return (nType);
+                return ((nType < 0) ? nType : (short)ErrorCode.ErrorDataAttribute);
             }
 
             switch (Addr)

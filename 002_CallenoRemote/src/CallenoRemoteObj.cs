@@ -247,8 +247,8 @@ namespace Calleno.Remote
             {
                 // Every lazily cached value is dropped so that the next access reads it again from
                 // the controller, for example after reconnecting to another machine.
-                // m_nToolOffetLength and m_szEncryptPassSeed are not cleared here and keep their
-                // earlier values.
+                // m_szEncryptPassSeed is not cleared here and keeps its earlier value.
+                this.m_nToolOffetLength = 0;
                 this.m_CNCModel = null;
                 this.m_MachineType = null;
                 this.m_SerialNo = null;
@@ -2266,7 +2266,7 @@ namespace Calleno.Remote
             {
                 // Zero means "not yet read", so a controller that reports length 0 is asked again
                 // on every access. -1 is cached for machine types other than LATHE and MILL. The
-                // value is not cleared by ClearCache.
+                // value is cleared by ClearCache.
                 if (m_nToolOffetLength == 0)
                 {
                     switch (MachineType.ToUpper())

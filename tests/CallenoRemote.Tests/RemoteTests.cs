@@ -31,6 +31,10 @@ namespace CallenoRemote.Tests
             CallenoRemoteCNC none = new CallenoRemoteCNC("");
             Assert.False(none.isConnected());
             Assert.Equal((short)CallenoRemoteCNC.ErrorCode.SocketError, none.ClearCache());
+            int nResult, nState;
+            string szCncData;
+            Assert.Equal((short)CallenoRemoteCNC.ErrorCode.SocketError, none.RequestUTChannel("token", out nResult, out szCncData));
+            Assert.Equal((short)CallenoRemoteCNC.ErrorCode.SocketError, none.Read_UTChannelState("1", out nState));
         }
 
         [Fact]
@@ -165,7 +169,9 @@ namespace CallenoRemote.Tests
             Assert.Equal(0, cnc.WRITE_plc_addr("I", 7, 7, 0, new byte[] { 1 }, null, null));
             Assert.Equal(0, cnc.READ_plc_addr("I", 7, 7, out nType, out bits, out shorts, out registers));
             Assert.Equal(new byte[] { 1 }, bits);
-            Assert.Equal(2, cnc.WRITE_plc_addr("R", 1, 1, 0, new byte[] { 1 }, null, null));
+            // a type that is not the register's writes nothing, also where the register's type is 0 (byte)
+            Assert.Equal(4, cnc.WRITE_plc_addr("R", 1, 1, 0, new byte[] { 1 }, null, null));
+            Assert.Equal(4, cnc.WRITE_plc_addr("I", 7, 7, 2, new byte[] { 0 }, null, new[] { 0 }));
             cnc.WRITE_plc_register(1019, 1019, new[] { 105 });
             cnc.READ_plc_ver(out szText);
             Assert.Equal("V1.05", szText);
