@@ -87,6 +87,12 @@ namespace Calleno.Tests
             CrossBackup backup = NewBackup();
             Assert.False(backup.CopyFromCnc2Pc("Settings"));
             Assert.False(backup.CopyFromPc2Cnc("Programs"));
+            // the batch's PC file and folder are not there
+            using (Boxes boxes = new Boxes())
+            {
+                Assert.False(backup.CopyFromPc2Cnc("Settings"));
+                Assert.Contains(boxes.Messages, m => m.Contains("Failed From Pc: one.txt"));
+            }
             Environment.SetEnvironmentVariable("CNC_TCP_MODE", null);
             Assert.False(backup.CopyFromPc2Cnc("Settings"));
         }
@@ -100,6 +106,19 @@ namespace Calleno.Tests
             Assert.True(new PcNcDirDownload().Start(m_szPc + "/Dl", m_szCnc));
             Assert.Equal("A", File.ReadAllText(Path.Combine(m_szPc, "Dl/a.nc")));
             Assert.Equal("C", File.ReadAllText(Path.Combine(m_szPc, "Dl/sub/deep/c.nc")));
+        }
+
+        [Fact]
+        public void DirDownloadFailsWhenAnyFileFailsAndOnAnEmptyFolder()
+        {
+            Put(CncDisk.Resolve(m_szCnc + @"\a.nc"), "A");
+            Put(CncDisk.Resolve(m_szCnc + @"\sub\b.nc"), "B");
+            Directory.CreateDirectory(Path.Combine(m_szPc, "Dl", "a.nc"));
+
+            Assert.False(new PcNcDirDownload().Start(m_szPc + "/Dl", m_szCnc));
+            Assert.Equal("B", File.ReadAllText(Path.Combine(m_szPc, "Dl/sub/b.nc")));
+            Directory.CreateDirectory(CncDisk.Resolve(m_szCnc + @"\Empty"));
+            Assert.False(new PcNcDirDownload().Start(m_szPc + "/Empty", m_szCnc + @"\Empty"));
         }
 
         [Fact]

@@ -106,6 +106,10 @@ namespace Calleno.Tests
                 conv.Select("Job");
                 Assert.Contains(conv.Do("DoImportFiles"), m => m.Contains("Down connect failed"));
                 Assert.False(Directory.Exists(Path.Combine(ConverterTests.NC, "Job")));
+                // nor is a working list built over the files that were not copied
+                conv.Select("Job");
+                Assert.DoesNotContain(conv.Do("DoImportFilesAndGenerateXml"), m => m.Contains("Success"));
+                Assert.DoesNotContain("L.nc@1", ConverterTests.Plates());
             }
         }
 
@@ -123,12 +127,15 @@ namespace Calleno.Tests
                 Choose(browser, "ListInput_TotalServerAmount", 2);
                 Assert.Equal("true", browser.ComponentProperty["Inp_ServerIP_3.Visible"]);
                 browser.ComponentProperty["Inp_ServerName_3.Value"] = "Three";
+                Choose(browser, "ListInput_FileServerState", 0);
                 using (new Boxes()) { screen.DoAction("DoSaveFileServerSettingInfo"); }
 
+                // the saved servers and switch are the ones in use, and the screen shows them
+                Assert.Equal(new[] { "One", "Two", "Three" }, GlobalVariable.FileServerList.Select(s => s.ServerName));
+                Assert.False(GlobalVariable.bEnableM2MTransferFile);
                 GlobalVariable.FileServerList.Clear();
                 new Scr_FileServerSetting();
                 Assert.Equal(new[] { "One", "Two", "Three" }, GlobalVariable.FileServerList.Select(s => s.ServerName));
-                Assert.True(GlobalVariable.bEnableM2MTransferFile);
             }
             finally
             {
@@ -143,6 +150,7 @@ namespace Calleno.Tests
             Scr_WorkinglistParamSetting screen = new Scr_WorkinglistParamSetting();
             screen.Show_Screen();
             OCBrowser browser = Browser(screen);
+            int nPanelRowNum = new WorkinglistParameters().nPanelRowNum;
             try
             {
                 Choose(browser, "ListInput_OpenDoubleStationSort", 1);
@@ -151,9 +159,15 @@ namespace Calleno.Tests
                 WorkinglistParameters read = new WorkinglistParameters();
                 Assert.True(read.bEnableDoubleWorkStationSort);
                 Assert.Equal(EDoubleWorkStationFileName.WithPrefixName, read.ENCfileNameWay);
+                // a row number cleared or not a number keeps the one saved
+                browser.EditComponent("Input_PanelListRowNum", "12");
+                browser.EditComponent("Input_PanelListRowNum", "");
+                browser.EditComponent("Input_PanelListRowNum", "x");
+                Assert.Equal(12, new WorkinglistParameters().nPanelRowNum);
             }
             finally
             {
+                browser.EditComponent("Input_PanelListRowNum", nPanelRowNum.ToString());
                 Choose(browser, "ListInput_OpenDoubleStationSort", 0);
                 Choose(browser, "ListInput_PrefixOrSuffix", 2);
             }

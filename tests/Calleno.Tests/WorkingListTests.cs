@@ -30,6 +30,7 @@ namespace Calleno.Tests
         {
             Cnc.State.CncStatus = Cnc.ECncStatus.Idle;
             GlobalVariable.PanelInfoList.Clear();
+            ConverterTests.Reset();
         }
 
         /// <summary>the working list file holds panels P1..Pn of work folder W0, P1 with labels L1..L7</summary>
@@ -164,12 +165,15 @@ namespace Calleno.Tests
         public void WorkRecordIsWrittenByItsStartedTimerWithHeaderAndRotatesPast5MB()
         {
             string szCwd = Environment.CurrentDirectory;
-            Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(TestCnc.Dir, "DiskA", "OpenCnc", "Bin")).FullName;
+            // a tick that fails (no GNC folder beside this one) does not stop the later ones
+            Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(TestCnc.Dir, "Elsewhere", "Bin")).FullName;
             try
             {
                 string szLog1 = Path.Combine(CncDir.GNC, "WorkLog1.dat");
-                WoodWorkRecord.WorkFileStateChange("", "REC1.nc", WoodWorkRecord.RecordState.Cutting);
                 Timer tmr = (Timer)typeof(WoodWorkRecord).GetField("m_timer", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                Assert.ThrowsAny<IOException>(() => WoodWorkRecord.m_timer_Tick(tmr, EventArgs.Empty));
+                Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(TestCnc.Dir, "DiskA", "OpenCnc", "Bin")).FullName;
+                WoodWorkRecord.WorkFileStateChange("", "REC1.nc", WoodWorkRecord.RecordState.Cutting);
                 Assert.True(tmr.Enabled);
                 WoodWorkRecord.m_timer_Tick(tmr, EventArgs.Empty);
                 byte[] log = File.ReadAllBytes(szLog1);
@@ -186,6 +190,18 @@ namespace Calleno.Tests
             {
                 Environment.CurrentDirectory = szCwd;
             }
+        }
+
+        [Fact]
+        public void GncBackupMovesTheCycleFoldersAndTheListIntoTheTaggedFolder()
+        {
+            SaveList(1);
+            Directory.CreateDirectory(Path.Combine(CncDir.GNC, "CYCLE2"));
+            File.WriteAllText(Path.Combine(CncDir.GNC, "CYCLE2", "c.cyc"), "C");
+            new CncFileSyncer().BackupGncCycleFolder("_Bak");
+            Assert.Equal("C", File.ReadAllText(Path.Combine(CncDir.GNC + "_Bak", "CYCLE2", "c.cyc")));
+            Assert.True(File.Exists(Path.Combine(CncDir.GNC + "_Bak", GlobalVariable.Params.szWorkinglistFileName)));
+            Assert.False(Directory.Exists(Path.Combine(CncDir.GNC, "CYCLE2")));
         }
 
         /// <summary>the converter, constructed behind its licence check, loads the list and starts the remote-action timer on this thread</summary>
@@ -227,9 +243,9 @@ namespace Calleno.Tests
             StartRemoteActions(out br);
             DropRemoteAction("<RemoteActionData><AssignWorkinglistFolder>NoSuchFolder</AssignWorkinglistFolder></RemoteActionData>", (int)ERemoteActionCodition.WorkingFolderNotFound);
             WaitFor(() => !File.Exists(GlobalVariable.SZRemoteActionDataPath));
+            // a bad file is reported and taken away, so the ticks do not wait on it again
             DropRemoteAction("<RemoteActionData/>", (int)ERemoteActionCodition.RemoteDataFileFormatError);
-            Assert.True(File.Exists(GlobalVariable.SZRemoteActionDataPath));
-            File.Delete(GlobalVariable.SZRemoteActionDataPath);
+            WaitFor(() => !File.Exists(GlobalVariable.SZRemoteActionDataPath));
         }
     }
 }

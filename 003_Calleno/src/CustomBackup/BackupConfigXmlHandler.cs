@@ -147,10 +147,11 @@ namespace CustomBackup
             {
                 // Write errors are only logged to the console, so callers cannot tell a failed
                 // save from a good one.
-                XmlWriter writer = XmlWriter.Create(szFullPath, settings);
-                m_xdoc.PreserveWhitespace = false;
-                m_xdoc.Save(writer);
-                writer.Close();
+                using (XmlWriter writer = XmlWriter.Create(szFullPath, settings))
+                {
+                    m_xdoc.PreserveWhitespace = false;
+                    m_xdoc.Save(writer);
+                }
             }
             catch (Exception ex)
             {
@@ -171,10 +172,11 @@ namespace CustomBackup
             m_xdoc = new XmlDocument();
             try
             {
-                XmlReader reader = XmlReader.Create(szFullPath);
-                m_xdoc.PreserveWhitespace = false;
-                m_xdoc.Load(reader);
-                reader.Close();
+                using (XmlReader reader = XmlReader.Create(szFullPath))
+                {
+                    m_xdoc.PreserveWhitespace = false;
+                    m_xdoc.Load(reader);
+                }
             }
             catch (Exception)
             {

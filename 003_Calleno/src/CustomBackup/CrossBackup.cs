@@ -371,8 +371,8 @@ namespace CustomBackup
         }
 
         /// <summary>
-        /// Always returns true. The copy results are not checked, so a missing source shows up only
-        /// later, in the package contents.
+        /// Processes the list in order and stops at the first location that fails, storing that
+        /// location's pair in m_szErrMsg. An empty list counts as success.
         /// </summary>
         private bool PrepareFromPc(List<BackupLocation> list, EBackupTarget target)
         {
@@ -386,25 +386,35 @@ namespace CustomBackup
                 // should start with the DiskA or DiskC folder to be covered by the installer XML.
                 string szCncDstPath = getTempFileFullPath(EBackupState.Pc2Cnc, loc.CncLoc);
                 progressBox.Update(szCncDstPath, nProgress);
-                PrepareData(target, szPcSrcPath, szCncDstPath);
+                if (!PrepareData(target, szPcSrcPath, szCncDstPath))
+                {
+                    m_szErrMsg = "Failed From Pc: " + loc.PcLoc + "\r\n" +
+                                 "To Cnc:" + loc.CncLoc;
+                    progressBox.Close();
+                    return false;
+                }
             }
             progressBox.Close();
             return true;
         }
 
-        private void PrepareData(EBackupTarget target, string szPcLoc, string szCncLoc)
+        private bool PrepareData(EBackupTarget target, string szPcLoc, string szCncLoc)
         {
             switch (target)
             {
                 default:
                     break;
                 case EBackupTarget.File:
-                    File.CopyFile(szPcLoc, szCncLoc, false, false);
-                    break;
+                    return File.CopyFile(szPcLoc, szCncLoc, false, false);
                 case EBackupTarget.Folder:
+                    if (!Dir.Exist(szPcLoc, true))
+                    {
+                        return false;
+                    }
                     Dir.Copy(szPcLoc, szCncLoc, true);
                     break;
             }
+            return true;
         }
 
         private string getPcLocActualPath(string szPcRelativeLoc)
@@ -443,9 +453,13 @@ namespace CustomBackup
                 szDisplayFileName[i] = Path.GetFullPath(szSrcList[i]).Substring(szPc2CncFullPath.Length);
             }
 
-            // The error string from CompressFile is ignored. A zip failure is noticed only if the
-            // CRC cannot be computed afterwards.
-            CompressFile(szSrcList.ToArray(), szDisplayFileName, szFullFilename, 5, "crossbackup");
+            // A zip that failed midway is not sent: the error string from CompressFile is shown.
+            string szZipErrMsg = CompressFile(szSrcList.ToArray(), szDisplayFileName, szFullFilename, 5, "crossbackup");
+            if (szZipErrMsg != "")
+            {
+                ShowMessageBox.Show(szZipErrMsg);
+                return false;
+            }
 
             string szCRC = string.Empty;
             if (!File.GetCRC(szFullFilename, ref szCRC))

@@ -276,51 +276,60 @@ namespace WorkRecord
             }
 
             m_bWrittingRecord = true;
+            m_timer.Interval = 1200000; //a skipped tick's shorter wait ends here
 
-            int nBuffSize = 0;
-            List<StrRecordData> WrittingRecord = null;
-
-            // Swaps the double buffers so new records go to the other list while this one is
-            // serialized.
-            lock (m_CurRecordDataBuff)
+            // The flag is cleared however the write ends, so a failed write does not stop the
+            // later ones.
+            try
             {
-                if (m_CurRecordDataBuff == m_ListRecordDataBuff_1)
+                int nBuffSize = 0;
+                List<StrRecordData> WrittingRecord = null;
+
+                // Swaps the double buffers so new records go to the other list while this one is
+                // serialized.
+                lock (m_CurRecordDataBuff)
                 {
-                    WrittingRecord = m_ListRecordDataBuff_1;
-                    m_CurRecordDataBuff = m_ListRecordDataBuff_2;
+                    if (m_CurRecordDataBuff == m_ListRecordDataBuff_1)
+                    {
+                        WrittingRecord = m_ListRecordDataBuff_1;
+                        m_CurRecordDataBuff = m_ListRecordDataBuff_2;
+                    }
+                    else
+                    {
+                        WrittingRecord = m_ListRecordDataBuff_2;
+                        m_CurRecordDataBuff = m_ListRecordDataBuff_1;
+                    }
+
+                    // The size is taken and cleared together with the swap so it matches the records
+                    // being written.
+                    nBuffSize = m_nCurSize;
+                    m_nCurSize = 0;
                 }
-                else
+                // Each record writes its 18-byte header then its data, so the total equals the summed
+                // DateLength values.
+                byte[] temp = new byte[nBuffSize];
+
+                for (int i = 0, nPos = 0; i < WrittingRecord.Count; i++)
                 {
-                    WrittingRecord = m_ListRecordDataBuff_2;
-                    m_CurRecordDataBuff = m_ListRecordDataBuff_1;
+                    byte[] item = ConvertHeaderToArray(WrittingRecord[i].Header);
+
+                    item.CopyTo(temp, nPos);
+                    nPos += item.Length;
+
+                    WrittingRecord[i].data.CopyTo(temp, nPos);
+                    nPos += WrittingRecord[i].data.Length;
                 }
 
-                // The size is taken and cleared together with the swap so it matches the records
-                // being written.
-                nBuffSize = m_nCurSize;
-                m_nCurSize = 0;
+                WrittingRecord.Clear();
+                #region Write Record
+                string WorkRecordFile = GetRecordFile();
+                WriteRecordDataToFile(WorkRecordFile, temp);
+                #endregion
             }
-            // Each record writes its 18-byte header then its data, so the total equals the summed
-            // DateLength values.
-            byte[] temp = new byte[nBuffSize];
-
-            for (int i = 0, nPos = 0; i < WrittingRecord.Count; i++)
+            finally
             {
-                byte[] item = ConvertHeaderToArray(WrittingRecord[i].Header);
-
-                item.CopyTo(temp, nPos);
-                nPos += item.Length;
-
-                WrittingRecord[i].data.CopyTo(temp, nPos);
-                nPos += WrittingRecord[i].data.Length;
+                m_bWrittingRecord = false;
             }
-
-            WrittingRecord.Clear();
-            #region Write Record
-            string WorkRecordFile = GetRecordFile();
-            WriteRecordDataToFile(WorkRecordFile, temp);
-            #endregion
-            m_bWrittingRecord = false;
         }
 
         private static void WriteRecordDataToFile(string szFile, byte[] temp)

@@ -24,8 +24,8 @@ namespace Calleno.IPlugins
         }
 
         /// <summary>
-        /// The order matters: assign, then refresh, then delete. On a read error the file is not
-        /// deleted, so each later tick sees it again and sets the error flag again.
+        /// The order matters: assign, then refresh, then delete. On a read error the flag is set
+        /// and the file is deleted, so later ticks do not wait on it again.
         /// </summary>
         void m_CheckRemoteActionTimer_Tick(object sender, EventArgs e)
         {
@@ -75,6 +75,7 @@ namespace Calleno.IPlugins
             catch
             {
                 GlobalVariable.SetValueToRemoteActionFlag(ERemoteActionCodition.RemoteDataFileFormatError);
+                DeleteRemoteDataFile();
                 return "";
             }
 
@@ -84,6 +85,7 @@ namespace Calleno.IPlugins
             if (node == null || string.IsNullOrEmpty(node.InnerText) )
             {
                 GlobalVariable.SetValueToRemoteActionFlag(ERemoteActionCodition.RemoteDataFileFormatError);
+                DeleteRemoteDataFile();
                 return "";
             }
             workinglistFolderPath = node.InnerText;

@@ -19,8 +19,8 @@ namespace Calleno.IPlugins
 {
     /// <summary>
     /// Screen for up to five remote machines used in machine-to-machine file transfer. It loads
-    /// FileServerConfig.xml into GlobalVariable.FileServerList once, at construction, and writes it
-    /// back only when the save action runs.
+    /// FileServerConfig.xml into GlobalVariable.FileServerList at construction, and writes it
+    /// back, and loads it again, when the save action runs.
     /// </summary>
     public class Scr_FileServerSetting : ScreenBase
     {
@@ -118,8 +118,8 @@ namespace Calleno.IPlugins
 
         /// <summary>
         /// Writes the M2MTransfer flag and then servers 1..N, taking N from the count field. Fields
-        /// past N are not saved. The file is saved but FileServerList is not updated, so the next
-        /// On_Show still shows the values that were loaded earlier.
+        /// past N are not saved. The saved file is loaded again into FileServerList and the flag,
+        /// so transfers and the next On_Show use the new values.
         /// </summary>
         private void UpdateServerConfigFile()
         {
@@ -174,6 +174,8 @@ namespace Calleno.IPlugins
             }
 
             xmlDoc.Save(m_FileServerConfigPath);
+            GlobalVariable.FileServerList.Clear();
+            LoadConfigFileToGetServerSettingInfo();
         }
 
         /// <summary>

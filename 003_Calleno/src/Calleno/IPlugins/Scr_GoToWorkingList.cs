@@ -994,7 +994,7 @@ namespace Calleno.IPlugins
 
         /// <summary>
         /// Empty or null input is rejected, as is any character for which Char.IsNumber is false,
-        /// such as a sign or a decimal point.
+        /// such as a sign or a decimal point, and a number that does not fit an int.
         /// </summary>
         private bool isInputNumerical(string szInput)
         {
@@ -1010,7 +1010,9 @@ namespace Calleno.IPlugins
                     return false;
                 }
             }
-            return true;
+            // a number too large for an int is not taken either
+            int nValue;
+            return Int32.TryParse(szInput, out nValue);
         }
 
         private void SetLabelInfoToRegistry(int nChosenPanelNum)

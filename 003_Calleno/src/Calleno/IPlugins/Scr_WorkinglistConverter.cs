@@ -128,7 +128,8 @@ namespace Calleno.IPlugins
             // source root used while in RemoteAssign mode.
             string id = Path.Combine(Paths.CncDir.NC, szFolderName);
             // Each failure sets a result flag for the remote requester and returns before any
-            // state is changed; a successful run always ends with ProcessDone.
+            // state is changed, but for a failed transfer to the file servers, which its message
+            // box tells; a successful run always ends with ProcessDone.
             if (!Directory.Exists(id))
             {
                 GlobalVariable.SetValueToRemoteActionFlag(ERemoteActionCodition.WorkingFolderNotFound);
@@ -149,7 +150,11 @@ namespace Calleno.IPlugins
 
             ClassifySelectedFiles();
             SetFileDestinationInTimeStamp();
-            CopySelectedFiles();
+            if (!CopySelectedFiles())
+            {
+                m_FileSystemType = backup;
+                return;
+            }
             CreateOrModifyPanelXml(EAddWorkinglistItemType.RefreshAllList);
             SyncWorkFile(GlobalVariable.PanelInfoList);
             m_FileSyncer.SyncMacroFiles();
@@ -352,7 +357,8 @@ namespace Calleno.IPlugins
             }
             ClassifySelectedFiles();
             SetFileDestinationInTimeStamp();
-            CopySelectedFiles();
+            if (!CopySelectedFiles())
+                return;
             CreateOrModifyPanelXml(EAddWorkinglistItemType.RefreshAllList);
             SyncWorkFile(GlobalVariable.PanelInfoList);
             m_FileSyncer.SyncMacroFiles();
@@ -468,7 +474,8 @@ namespace Calleno.IPlugins
             }
             ClassifySelectedFiles();
             SetFileDestinationInTimeStamp();
-            CopySelectedFiles();
+            if (!CopySelectedFiles())
+                return;
             CreateOrModifyPanelXml(EAddWorkinglistItemType.AddNewItemAfterList);
             SyncWorkFile(GlobalVariable.PanelInfoList);
             m_FileSyncer.SyncMacroFiles();
@@ -502,16 +509,18 @@ namespace Calleno.IPlugins
             ClassifySelectItemsToLocalOrToRemoteServer(m_SelectFileInfoList);
         }
 
-        private void CopySelectedFiles()
+        private bool CopySelectedFiles()
         {
             // Files are copied when importing from an external device or on a remote assignment
             // (both take a timestamp work folder), or when sending is enabled for list output. A
-            // plain local import just reorganises the working list.
+            // plain local import just reorganises the working list. A failed transfer to the file
+            // servers stops the import.
             if ((m_FileSystemType == EFileSystemType.ImportFromExternal) || (m_FileSystemType == EFileSystemType.RemoteAssign) ||
                 (GlobalVariable.Params.bEnableSendFileWhileOutputList))
             {
-                bool b = CopyFilesToDestination();
+                return CopyFilesToDestination();
             }
+            return true;
         }
 
         private void DoRemoveSelectedFile(object sender, EventArgs e)
@@ -560,7 +569,8 @@ namespace Calleno.IPlugins
             // DoImportFiles keeps the source folder names as work indexes instead of a timestamp
             // and does not touch the working list XML.
             SetFileDestinationInFolderName();
-            CopySelectedFiles();
+            if (!CopySelectedFiles())
+                return;
             m_FileSyncer.SyncMacroFiles();
             ShowImportSuceed();
         }

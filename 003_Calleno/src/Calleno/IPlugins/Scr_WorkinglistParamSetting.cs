@@ -80,6 +80,7 @@ namespace Calleno.IPlugins
         /// </summary>
         private void m_OCBrowser_OnEditorClose(object sender, OCBrowser.EditorCloseEventArgs e)
         {
+            int nRowNum;
             switch (m_OCBrowser.FocusName)
             {
                 case "ListInput_OpenDoubleStationSort":
@@ -136,12 +137,13 @@ namespace Calleno.IPlugins
                     }
                     break;
                 case "Input_PanelListRowNum":
-                    // Int32.Parse throws on an empty or non-numeric entry, and then the file is
-                    // not rewritten for this edit.
-                    m_WorkinglistParams.nPanelRowNum = Int32.Parse(m_OCBrowser.ComponentProperty["Input_PanelListRowNum.Value"]);
+                    // An empty or non-numeric entry keeps the number it had.
+                    if (Int32.TryParse(m_OCBrowser.ComponentProperty["Input_PanelListRowNum.Value"], out nRowNum))
+                        m_WorkinglistParams.nPanelRowNum = nRowNum;
                     break;
                 case "Input_LabelListRowNum":
-                    m_WorkinglistParams.nLabelRowNum = Int32.Parse(m_OCBrowser.ComponentProperty["Input_LabelListRowNum.Value"]);
+                    if (Int32.TryParse(m_OCBrowser.ComponentProperty["Input_LabelListRowNum.Value"], out nRowNum))
+                        m_WorkinglistParams.nLabelRowNum = nRowNum;
                     break;
             }
             UpdateParamFileContent();

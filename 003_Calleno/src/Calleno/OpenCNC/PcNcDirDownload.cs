@@ -40,6 +40,7 @@ namespace Calleno.OpenCNC
             List<string> files = this.separatePath(szAllFileList);
 
             string szFileSubPath,szFilePath,szDir;
+            bool bAllDone = true;
             foreach (string szSrcFile in files)
             {
                 // Each CNC path must start with szCncDirPath, since the rest is taken off by
@@ -64,11 +65,12 @@ namespace Calleno.OpenCNC
                 this.m_downloadDone.Reset();
                 this.m_fileDownload.Start(szFilePath, szSrcFile);
                 this.m_downloadDone.WaitOne();
+                bAllDone &= this.CheckTransferResult();
             }
 
-            // Only the last file's error code is kept, so the result reflects the final transfer,
-            // and E_FAIL from the constructor if no file was sent.
-            return this.CheckTransferResult();
+            // Any failed transfer fails the download, and so does E_FAIL from the constructor if
+            // no file was sent.
+            return bAllDone && this.CheckTransferResult();
         }
 
         private static bool IsInsideFolder(string szBaseDir, string szPath)
@@ -88,10 +90,10 @@ namespace Calleno.OpenCNC
         {
             List<string> ss = new List<string>();
 
-            while (true)
+            while (szAllFilesList.Length > 0)
             {
-                // Expects the list to end with ';'; an empty string or one without a trailing ';'
-                // makes IndexOf return -1 and Substring throw.
+                // Expects the list to end with ';'; one without a trailing ';' makes IndexOf
+                // return -1 and Substring throw. An empty list gives no paths.
                 int index = szAllFilesList.IndexOf(';');
                 ss.Add(szAllFilesList.Substring(0, index));
                 if (index + 1 == szAllFilesList.Length)
