@@ -38,6 +38,7 @@ namespace WorkRecord
         private const int TIMESHIFT = 10; // Tick是1000萬份一秒，右移10相當於 / 1024。
 
         private const int MAXRECORDSIZE = 5242880; // 5MB 
+        private const int RECORDINTERVAL = 1200000; // 1,200,000 ms is a 20-minute flush period.
 
         /// <summary>
         /// 檔頭簽名。
@@ -76,8 +77,7 @@ namespace WorkRecord
             m_CurRecordDataBuff = m_ListRecordDataBuff_1;
             m_timer = new System.Windows.Forms.Timer();
             m_timer.Enabled = true;
-            // 1,200,000 ms is a 20-minute flush period.
-            m_timer.Interval = 1200000;
+            m_timer.Interval = RECORDINTERVAL;
             m_timer.Tick += new EventHandler(m_timer_Tick);
         }
 
@@ -276,7 +276,7 @@ namespace WorkRecord
             }
 
             m_bWrittingRecord = true;
-            m_timer.Interval = 1200000; //a skipped tick's shorter wait ends here
+            m_timer.Interval = RECORDINTERVAL; //a skipped tick's shorter wait ends here
 
             // The flag is cleared however the write ends, so a failed write does not stop the
             // later ones.
