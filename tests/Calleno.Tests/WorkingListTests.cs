@@ -193,15 +193,21 @@ namespace Calleno.Tests
         }
 
         [Fact]
-        public void GncBackupMovesTheCycleFoldersAndTheListIntoTheTaggedFolder()
+        public void RebuildingTheWorkFoldersKeepsTheListAndTheCycleFoldersOfGnc()
         {
             SaveList(1);
+            Directory.CreateDirectory(GlobalVariable.CNCWorkPath);
+            for (int i = 0; i < 500; i++)
+            {
+                File.WriteAllText(Path.Combine(GlobalVariable.CNCWorkPath, "O" + i + ".nc"), "");
+            }
             Directory.CreateDirectory(Path.Combine(CncDir.GNC, "CYCLE2"));
-            File.WriteAllText(Path.Combine(CncDir.GNC, "CYCLE2", "c.cyc"), "C");
-            new CncFileSyncer().BackupGncCycleFolder("_Bak");
-            Assert.Equal("C", File.ReadAllText(Path.Combine(CncDir.GNC + "_Bak", "CYCLE2", "c.cyc")));
-            Assert.True(File.Exists(Path.Combine(CncDir.GNC + "_Bak", GlobalVariable.Params.szWorkinglistFileName)));
-            Assert.False(Directory.Exists(Path.Combine(CncDir.GNC, "CYCLE2")));
+            File.WriteAllText(Path.Combine(CncDir.GNC, "CYCLE2", "keep.cyc"), "C");
+            File.WriteAllText(Path.Combine(CncDir.GNC, "junk.txt"), "");
+            new Scr_WorkinglistConverter();
+            Assert.Equal("C", File.ReadAllText(Path.Combine(CncDir.GNC, "CYCLE2", "keep.cyc")));
+            Assert.True(File.Exists(GlobalVariable.Params.szWorkinglistFilePath));
+            Assert.False(File.Exists(Path.Combine(CncDir.GNC, "junk.txt")));
         }
 
         /// <summary>the converter, constructed behind its licence check, loads the list and starts the remote-action timer on this thread</summary>

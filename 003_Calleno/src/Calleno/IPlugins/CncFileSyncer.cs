@@ -147,17 +147,16 @@ namespace Calleno.IPlugins
         public void BackupGncCycleFolder(string szRenameTag)
         {
             string szPCWorkFolder = GlobalVariable.GncWorkPath + szRenameTag;
-            // Only the CYCLE2 to CYCLE5 folders and the working-list file are moved from the GNC
-            // work path into the tagged folder.
-            Dir.CheckAndCreate(szPCWorkFolder);
+            // Only the CYCLE2 to CYCLE5 folders and the working-list file are moved back from the
+            // tagged folder into the GNC work path.
             for (int idx = 2; idx <= 5; idx++)
             {
-                string szSourcePath = GlobalVariable.GncWorkPath + "\\CYCLE" + idx.ToString();
-                string szDestinationPath = szPCWorkFolder + "\\CYCLE" + idx.ToString();
+                string szSourcePath = szPCWorkFolder + "\\CYCLE" + idx.ToString();
+                string szDestinationPath = GlobalVariable.GncWorkPath + "\\CYCLE" + idx.ToString();
                 Dir.CheckAndMove(szSourcePath, szDestinationPath);
             }
-            string szListfileSourcePath = GlobalVariable.GncWorkPath + "\\" + GlobalVariable.Params.szWorkinglistFileName;
-            string szListfileDestinationPath = szPCWorkFolder + "\\" + GlobalVariable.Params.szWorkinglistFileName;
+            string szListfileSourcePath = szPCWorkFolder + "\\" + GlobalVariable.Params.szWorkinglistFileName;
+            string szListfileDestinationPath = GlobalVariable.GncWorkPath + "\\" + GlobalVariable.Params.szWorkinglistFileName;
             File.CheckAndMove(szListfileSourcePath, szListfileDestinationPath);
         }
 
