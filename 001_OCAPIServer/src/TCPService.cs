@@ -16,7 +16,7 @@ namespace OCAPIServer
         private const int MAX_BUFFER_SIZE = 2 * 1024 * 1024;//Max buffer size 2MB
         private const int HEADER_SIZE = 12;
         protected bool m_bStoped;
-        protected uint m_nWtfReserved;
+        protected uint m_nRecvReserved;
         public ManualResetEvent receieveDone = new ManualResetEvent(false);
         protected String m_ServiceName = "";
         protected byte[] m_WorkBuffer;
@@ -224,10 +224,10 @@ namespace OCAPIServer
             byte[] outputData;
             // The function header is read from the start of the body in m_WorkBuffer, not from the
             // 12-byte packet header.
-            CTCPFunctionCmdSend_Header m_recvHdrDAta = ByteArrayToStructure<CTCPFunctionCmdSend_Header>(this.m_WorkBuffer);
-            UInt16 nFuncID = m_recvHdrDAta.uFuncID;
+            CTCPFunctionCmdSend_Header recvHdrData = ByteArrayToStructure<CTCPFunctionCmdSend_Header>(this.m_WorkBuffer);
+            UInt16 nFuncID = recvHdrData.uFuncID;
             UInt32 dwLength = DispatchPacketByFunctionID(nFuncID, out outputData);
-            PreparePackets(outputData, dwLength, nFuncID, m_nWtfReserved);
+            PreparePackets(outputData, dwLength, nFuncID, m_nRecvReserved);
         }
 
         protected void PreparePackets(Byte[] Data, UInt32 nDataLength, UInt16 nCommandID, UInt32 nReserved)
@@ -402,11 +402,11 @@ namespace OCAPIServer
                 nPos += nAmt;
             }
 
-            CTCPCMD_PacketStart m_recvHdrData = ByteArrayToStructure<CTCPCMD_PacketStart>(m_HeaderBuf);
-            nContentLength = (Int32)m_recvHdrData.Length;
+            CTCPCMD_PacketStart recvHdrData = ByteArrayToStructure<CTCPCMD_PacketStart>(m_HeaderBuf);
+            nContentLength = (Int32)recvHdrData.Length;
             // The header's Reserved value is kept so that ProcessPacket can echo it in the reply
             // header.
-            m_nWtfReserved = m_recvHdrData.Reserved;
+            m_nRecvReserved = recvHdrData.Reserved;
             // A zero-length body is rejected, as is any Length above int.MaxValue, which turns
             // negative in the cast. The 2MB ceiling matches the size of m_WorkBuffer.
             if (nContentLength <= 0 || nContentLength > MAX_BUFFER_SIZE)
