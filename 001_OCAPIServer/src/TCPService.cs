@@ -273,11 +273,9 @@ namespace OCAPIServer
         /// </summary>
         protected virtual uint DispatchPacketByFunctionID(uint nFuncID, out byte[] output)
         {
-            int dwReturn = 0;
-
             output = null;
 
-            return (UInt32)dwReturn;
+            return 0;
         }
 
         protected void CloseSocket()
