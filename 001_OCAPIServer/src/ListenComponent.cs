@@ -122,8 +122,7 @@ namespace OCAPIServer
                 ServerLog.API.LogMsg(string.Format("bind error, Message:{0}", e.Message));
             }
 
-            IPEndPoint ClientEP = new IPEndPoint(IPAddress.Any, 0);
-            EndPoint ClientEP2 = (EndPoint)ClientEP;
+            EndPoint ClientEP = new IPEndPoint(IPAddress.Any, 0);
             ServerLog.API.LogMsg(string.Format("Start broadcast listen task to port {0}", m_ServiceInfo.PortNum));//for debug
                                      
             //Receieveing...
@@ -133,7 +132,7 @@ namespace OCAPIServer
                 {
                     //await connection
                     byte[] recvBytes = new byte[64];
-                    int len = m_listenSocket.ReceiveFrom(recvBytes, ref ClientEP2);
+                    int len = m_listenSocket.ReceiveFrom(recvBytes, ref ClientEP);
                     string szClientAddress = System.Text.Encoding.UTF8.GetString(recvBytes, 0, len);
                     //send serial (a bad or unreachable address ends this answer, not the listener)
                     try
@@ -231,18 +230,17 @@ namespace OCAPIServer
             //Get address
             int index = szClientAddress.IndexOf(":");
             string szIPAddress = szClientAddress.Substring(0, index);
-            string Port = szClientAddress.Substring(index + 1, szClientAddress.Length - index - 1);
+            string szPort = szClientAddress.Substring(index + 1, szClientAddress.Length - index - 1);
 
             //new a tcp connection
             Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             try
             {
                 IPAddress ip = IPAddress.Parse(szIPAddress);
-                int port = int.Parse(Port);
+                int port = int.Parse(szPort);
                 IPEndPoint point = new IPEndPoint(ip, port);
-                EndPoint ep = point;
                 ServerLog.API.LogMsg("Connect...");
-                socket.Connect(ep);
+                socket.Connect(point);
 
                 //Get serial number
                 byte[] bytes = System.Text.Encoding.ASCII.GetBytes(Cnc.OptionProtect.SerialNo);
