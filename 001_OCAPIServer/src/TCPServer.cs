@@ -145,9 +145,9 @@ namespace OCAPIServer
             //find all pair of services with the same IP
             foreach (KeyValuePair < TCPService , Thread> pair in m_ServiceDictionary)
             {
-                string szFullAdd = tcpService.RemoteIPEndPoint.Address.ToString();
-                string szIdentAdd = pair.Key.RemoteIPEndPoint.Address.ToString();
-                if(szFullAdd == szIdentAdd)
+                string szStoppedIP = tcpService.RemoteIPEndPoint.Address.ToString();
+                string szServiceIP = pair.Key.RemoteIPEndPoint.Address.ToString();
+                if(szStoppedIP == szServiceIP)
                 {
                     deletedServiceDic.Add(pair.Key, pair.Value);
                 }
