@@ -159,7 +159,7 @@ namespace WorkRecord
         public static void WorkingListNameChange(string szWorkingListName)
         {
             // Event ID 1, data type 1, payload is the raw UTF-8 name with no length prefix.
-            RecordData(1, 1, System.Text.Encoding.UTF8.GetBytes(szWorkingListName));
+            RecordData(1, (UInt16)RecordDataType.DT_WORKLIST_NAME, System.Text.Encoding.UTF8.GetBytes(szWorkingListName));
         }
 
         /// <summary>
@@ -186,7 +186,7 @@ namespace WorkRecord
             WorkingListByte.CopyTo(RecordBytes, nStartIndex);
             nStartIndex += WorkingListByte.Length;
             FileNameByte.CopyTo(RecordBytes, nStartIndex);
-            RecordData(2, 2, RecordBytes);
+            RecordData(2, (UInt16)RecordDataType.DT_FILE_STATE, RecordBytes);
         }
 
         /// <summary>

@@ -138,7 +138,7 @@ namespace Calleno.IPlugins
             string szFullPath = Path.GetFullPath(szDir);
             // The full label folder path is put into R register 20060 as a string for the
             // controller to use.
-            PLC.RRegister.PutString(20060, szFullPath);
+            PLC.RRegister.PutString(GlobalVariable.R_LabelPrintPath, szFullPath);
         }
 
         /// <summary>

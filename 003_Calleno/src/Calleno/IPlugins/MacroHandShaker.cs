@@ -110,7 +110,7 @@ namespace Calleno.IPlugins
 
             // Acknowledges the request. This happens only when a task case ran or the value was
             // not a known task.
-            PLC.RRegister[GlobalVariable.R_MacroHandShake] = 0;
+            PLC.RRegister[GlobalVariable.R_MacroHandShake] = (int)EHandSkakeWay.ProcessDone;
         }
 
         private bool isSystemBusy()

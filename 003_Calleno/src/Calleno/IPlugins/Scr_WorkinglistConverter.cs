@@ -222,7 +222,7 @@ namespace Calleno.IPlugins
 
                 // The work folders are rebuilt when either one holds 500 or more files; below that
                 // only the macro files are synced and the existing content is kept.
-                bool isNeedToRebuild = (existFiles1.Length >= 500 || existFiles2.Length >= 500);
+                bool isNeedToRebuild = (existFiles1.Length >= GlobalVariable.CncMaxFileNumberInFolder || existFiles2.Length >= GlobalVariable.CncMaxFileNumberInFolder);
                 if (false == isNeedToRebuild)
                 {
                     syncer.SyncMacroFiles();
