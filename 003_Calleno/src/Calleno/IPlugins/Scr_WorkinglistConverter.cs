@@ -126,11 +126,11 @@ namespace Calleno.IPlugins
         {
             // szFolderName is taken as a folder under the CNC NC directory, which is also the
             // source root used while in RemoteAssign mode.
-            string id = Path.Combine(Paths.CncDir.NC, szFolderName);
+            string szFolderPath = Path.Combine(Paths.CncDir.NC, szFolderName);
             // Each failure sets a result flag for the remote requester and returns before any
             // state is changed, but for a failed transfer to the file servers, which its message
             // box tells; a successful run always ends with ProcessDone.
-            if (!Directory.Exists(id))
+            if (!Directory.Exists(szFolderPath))
             {
                 GlobalVariable.SetValueToRemoteActionFlag(ERemoteActionCodition.WorkingFolderNotFound);
                 return;
@@ -182,7 +182,7 @@ namespace Calleno.IPlugins
         {
             if (false == isXmlExisted())
                 return;
-            bool b = m_Manager.LoadPanelInfo(GlobalVariable.Params.szWorkinglistFilePath);
+            m_Manager.LoadPanelInfo(GlobalVariable.Params.szWorkinglistFilePath);
         }
 
         private void CheckAndRecreateCNCWorkFolder()
@@ -901,8 +901,7 @@ namespace Calleno.IPlugins
                 // Matching relies on List.Contains, so it finds the same SelectFileInfo instance
                 // only if SelectFileInfo does not override Equals. An NC file that is in no folder
                 // gets an empty work index.
-                bool b = curFolder.FileList.Contains(NcFile);
-                if (b)
+                if (curFolder.FileList.Contains(NcFile))
                     return curFolder.WorkIndex;
             }
             return string.Empty;
@@ -912,7 +911,7 @@ namespace Calleno.IPlugins
         // 依正反面字串 比对正反钣料盘 重新排序
         private List<SelectFileInfo> SortNCWithFaceString(List<SelectFileInfo> NCList)
         { 
-            List<SelectFileInfo> wareingList = new List<SelectFileInfo>();
+            List<SelectFileInfo> sortedList = new List<SelectFileInfo>();
             List<SelectFileInfo> BackFaceList = new List<SelectFileInfo>();
             List<SelectFileInfo> FrontFaceList = new List<SelectFileInfo>();
             string szTempBackOrFrontFace = "";
@@ -965,19 +964,19 @@ namespace Calleno.IPlugins
                 if (nBackFace >= 0)
                 {
                     // A matched pair is emitted back face first, then front face.
-                    wareingList.Add(BackFaceList[nBackFace]);
-                    wareingList.Add(FrontFaceList[i]);
+                    sortedList.Add(BackFaceList[nBackFace]);
+                    sortedList.Add(FrontFaceList[i]);
                     BackFaceList.RemoveAt(nBackFace);
                 }
                 else
                 {
-                    wareingList.Add(FrontFaceList[i]);
+                    sortedList.Add(FrontFaceList[i]);
                 }
             }
 
             // The back files that match no front file follow the pairs.
-            wareingList.AddRange(BackFaceList);
-            return wareingList;
+            sortedList.AddRange(BackFaceList);
+            return sortedList;
         }
 
         // 木图料号命名规则中 到最后 正反面 才会出现在档名中 所以 区分不同型号 必须额外去除
@@ -1021,7 +1020,7 @@ namespace Calleno.IPlugins
         {
             NCList = this.SortNCWithFaceString(NCList);
 
-            List<SelectFileInfo> wareingList = new List<SelectFileInfo>();
+            List<SelectFileInfo> sortedList = new List<SelectFileInfo>();
             List<SelectFileInfo> Station1List = new List<SelectFileInfo>();
             List<SelectFileInfo> Station2List = new List<SelectFileInfo>();
             List<SelectFileInfo> Station_i_List = null;
@@ -1094,15 +1093,15 @@ namespace Calleno.IPlugins
             // station 2 holding B,D, the output is A,B,C,D,E.
             for (int i = 0; i < QtySheet; ++i)
             {
-                wareingList.Add(Station1List[i]);
-                wareingList.Add(Station2List[i]);
+                sortedList.Add(Station1List[i]);
+                sortedList.Add(Station2List[i]);
             }
 
             for (int i = QtySheet; i < QtyRestSheet; ++i)
             {
-                wareingList.Add(RestSheets[i]);
+                sortedList.Add(RestSheets[i]);
             }
-            return wareingList;
+            return sortedList;
         }
 
         //select files(if the file is a folder so expand them) convert into panel info struct.
@@ -1224,14 +1223,14 @@ namespace Calleno.IPlugins
         }
 
         /// <summary>
-        /// Returns true when the CNC is in any state other than EmergencyStop or Idle, so despite
-        /// the local name isIdle, true means busy and imports are refused.
+        /// Returns true when the CNC is in any state other than EmergencyStop or Idle: it is busy
+        /// and imports are refused.
         /// </summary>
         private bool isSystemBusy()
         {
-            bool isIdle = (Cnc.State.CncStatus != Cnc.ECncStatus.EmergencyStop &&
+            bool isBusy = (Cnc.State.CncStatus != Cnc.ECncStatus.EmergencyStop &&
                             Cnc.State.CncStatus != Cnc.ECncStatus.Idle);
-            if (isIdle)
+            if (isBusy)
                 return true;
             else
                 return false;
