@@ -29,7 +29,7 @@ namespace Calleno.IPlugins
         /// <summary>
         /// Screen row currently highlighted, 1-based within the page.
         /// </summary>
-        int m_nChosenRowButtonFlag = 0;
+        int m_nChosenRowNumber = 0;
         /// <summary>
         /// Absolute 1-based panel number in PanelInfoList, not a screen row.
         /// </summary>
@@ -174,8 +174,8 @@ namespace Calleno.IPlugins
             string szLabelRowsHeader = "Btn_nLabelRow_";
             string szPanelRowsPosTail = ".Top";
 
-            int nStationNum = 1;
-            // Both probes share nStationNum, so the loop runs until the longer of the two
+            int nRowNum = 1;
+            // Both probes share nRowNum, so the loop runs until the longer of the two
             // sequences ends. A finished side keeps its stored count.
             while (!bIsPanelRowCorrect || !bIsLabelRowCorrect)
             {
@@ -183,13 +183,13 @@ namespace Calleno.IPlugins
                 string szLabelRowPos = string.Empty;
                 if (!bIsPanelRowCorrect)
                 {
-                    string szTemp = szPanelRowsHeader + nStationNum + szPanelRowsPosTail;
+                    string szTemp = szPanelRowsHeader + nRowNum + szPanelRowsPosTail;
                     szPanelRowPos = m_OCBrowser.ComponentProperty[szTemp];
                 }
                 
                 if (!bIsLabelRowCorrect)
                 {
-                    string szTemp = szLabelRowsHeader + nStationNum + szPanelRowsPosTail;
+                    string szTemp = szLabelRowsHeader + nRowNum + szPanelRowsPosTail;
                     szLabelRowPos = m_OCBrowser.ComponentProperty[szTemp];
                 }
                 
@@ -215,7 +215,7 @@ namespace Calleno.IPlugins
                     bIsLabelRowCorrect = true;
                 }
 
-                nStationNum += 1;
+                nRowNum += 1;
             }
         }
 
@@ -362,7 +362,7 @@ namespace Calleno.IPlugins
                 return;
             // The highlight moves with the row, so the moved panel stays highlighted after the
             // redraw.
-            ChangeChosenColumnColor(m_nChosenRowButtonFlag, m_nChosenRowButtonFlag - 1);
+            ChangeChosenRowColor(m_nChosenRowNumber, m_nChosenRowNumber - 1);
             // ChangePanelDataSequence is passed the chosen number by reference and may update it
             // to follow the moved panel.
             m_Manager.ChangePanelDataSequence(ref m_nChosenPanelNumber, m_nChosenPanelNumber - 1);
@@ -385,7 +385,7 @@ namespace Calleno.IPlugins
                 return;
             if (m_nChosenPanelNumber <= 0)
                 return;
-            ChangeChosenColumnColor(m_nChosenRowButtonFlag, m_nChosenRowButtonFlag + 1);
+            ChangeChosenRowColor(m_nChosenRowNumber, m_nChosenRowNumber + 1);
             m_Manager.ChangePanelDataSequence(ref m_nChosenPanelNumber, m_nChosenPanelNumber + 1);
             UpdateScreen();
         }
@@ -402,7 +402,7 @@ namespace Calleno.IPlugins
             
             int nCurrentPanelRowNumber = GetComponentNumber(szFocusName);
 
-            ChangeChosenColumnColor(m_nChosenRowButtonFlag, nCurrentPanelRowNumber);
+            ChangeChosenRowColor(m_nChosenRowNumber, nCurrentPanelRowNumber);
             // Choosing a panel always restarts its label list at page 1.
             m_nCurrentLabelPage = 1;
             m_OCBrowser.ComponentProperty["Lab_nCurrentLabelPage.value"] = m_nCurrentLabelPage.ToString();
@@ -490,10 +490,10 @@ namespace Calleno.IPlugins
             // A reset keeps every sheet but returns each to state "0" with a repeat count of 1.
             Cnc.PLC.RRegister[GlobalVariable.R_CurrentProcessPanel] = 0;
             Cnc.PLC.RRegister[GlobalVariable.R_CurrentProcessLabel] = 0;
-            foreach (var keyPair in GlobalVariable.PanelInfoList)
+            foreach (var sheet in GlobalVariable.PanelInfoList)
             {
-                keyPair.PanelState = "0";
-                keyPair.nPanelRepeatTimes = 1;
+                sheet.PanelState = "0";
+                sheet.nPanelRepeatTimes = 1;
             }
             m_Manager.SavePanelXml(GlobalVariable.PanelInfoList);
 
@@ -569,15 +569,15 @@ namespace Calleno.IPlugins
             {
                 return;
             }
-            SheetInfo szLabelInfo = GlobalVariable.PanelInfoList[m_nChosenPanelNumber - 1];
-            if (szLabelInfo.LabelNameList.Count <= 0)
+            SheetInfo chosenSheet = GlobalVariable.PanelInfoList[m_nChosenPanelNumber - 1];
+            if (chosenSheet.LabelNameList.Count <= 0)
             {
                 return;
             }
 
             // The total label page count is recalculated only when the chosen panel has labels.
             // Otherwise the previous value stays on screen.
-            m_nTotalLabelPage = m_Manager.CalculcateTotalLabelNumber(szLabelInfo.LabelNameList, m_nLabelRow);
+            m_nTotalLabelPage = m_Manager.CalculcateTotalLabelNumber(chosenSheet.LabelNameList, m_nLabelRow);
             m_OCBrowser.ComponentProperty["Lab_nTotalLabelPage.value"] = m_nTotalLabelPage.ToString();
 
             //To start list label from total which chosen panel.
@@ -596,15 +596,15 @@ namespace Calleno.IPlugins
             for (int i = 1; i <= m_nLabelRow; i++)
             {
                 int nArrayIndex = i + nCurrentLabelNumber;
-                if (nArrayIndex > szLabelInfo.LabelNameList.Count)
+                if (nArrayIndex > chosenSheet.LabelNameList.Count)
                 {
                     break;
                 }
-                m_OCBrowser.ComponentProperty["Lab_LabelPicName_" + i + ".value"] = szLabelInfo.LabelNameList[nArrayIndex - 1];
+                m_OCBrowser.ComponentProperty["Lab_LabelPicName_" + i + ".value"] = chosenSheet.LabelNameList[nArrayIndex - 1];
             }
             // The preview folder follows the chosen sheet's WorkIndex and is set only when that
             // sheet has at least one label.
-            UpdateLabelPreviewPath(szLabelInfo.WorkIndex);
+            UpdateLabelPreviewPath(chosenSheet.WorkIndex);
         }
         private void UpdatePanelPageNumber()
         {
@@ -953,17 +953,17 @@ namespace Calleno.IPlugins
         }
 
         /// <summary>
-        /// Removes the highlight from screen row nOriColumn, highlights nDstColumn, and remembers
-        /// nDstColumn as the highlighted row. Both are screen row numbers, not panel numbers.
+        /// Removes the highlight from screen row nOriRow, highlights nDstRow, and remembers
+        /// nDstRow as the highlighted row. Both are screen row numbers, not panel numbers.
         /// </summary>
-        private void ChangeChosenColumnColor(int nOriColumn, int nDstColumn)
+        private void ChangeChosenRowColor(int nOriRow, int nDstRow)
         {
             for (int i = 0; i < m_ComponentVariableOnScreen.Count; i++)
             {
-                m_OCBrowser.ComponentProperty["Lab_" + m_ComponentVariableOnScreen[i] + "_" + nOriColumn + ".BackColor"] = "255,255,255";
-                m_OCBrowser.ComponentProperty["Lab_" + m_ComponentVariableOnScreen[i] + "_" + nDstColumn + ".BackColor"] = "255,255,128";
+                m_OCBrowser.ComponentProperty["Lab_" + m_ComponentVariableOnScreen[i] + "_" + nOriRow + ".BackColor"] = "255,255,255";
+                m_OCBrowser.ComponentProperty["Lab_" + m_ComponentVariableOnScreen[i] + "_" + nDstRow + ".BackColor"] = "255,255,128";
             }
-            m_nChosenRowButtonFlag = nDstColumn;
+            m_nChosenRowNumber = nDstRow;
         }
 
         /// <summary>
@@ -1003,9 +1003,9 @@ namespace Calleno.IPlugins
                 return false;
             }
             char[] szInputString = szInput.ToCharArray();
-            foreach (char i in szInputString)
+            foreach (char ch in szInputString)
             {
-                if (!Char.IsNumber(i))
+                if (!Char.IsNumber(ch))
                 {
                     return false;
                 }
@@ -1025,8 +1025,8 @@ namespace Calleno.IPlugins
             }
             string szLabelCycFileName = GlobalVariable.PanelInfoList[m_nChosenPanelNumber - 1].LabelName;
             Cnc.PLC.RRegister.PutString(GlobalVariable.R_LabelCycFileName, szLabelCycFileName);
-            string szLabelJCM = GlobalVariable.PanelInfoList[m_nChosenPanelNumber - 1].LargeImage;
-            Cnc.PLC.RRegister.PutString(GlobalVariable.R_LargeImage, szLabelJCM);
+            string szLargeImage = GlobalVariable.PanelInfoList[m_nChosenPanelNumber - 1].LargeImage;
+            Cnc.PLC.RRegister.PutString(GlobalVariable.R_LargeImage, szLargeImage);
         }        
         #endregion
         #region RemoteAction Function
