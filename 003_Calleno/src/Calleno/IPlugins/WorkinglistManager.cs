@@ -94,14 +94,14 @@ namespace Calleno.IPlugins
             // The root element is CycleFile with one Cycle per panel; SetXmlInfoToList reads this
             // same layout back, so field names must match on both sides.
             XmlDocument xdoc = new XmlDocument();
-            XmlElement FilePath = xdoc.CreateElement("CycleFile");
-            xdoc.AppendChild(FilePath);
+            XmlElement rootElement = xdoc.CreateElement("CycleFile");
+            xdoc.AppendChild(rootElement);
 
             for (int idx = 0; idx < sheetList.Count; idx++)
             {
                 XmlElement NodeCycle = xdoc.CreateElement("Cycle");
                 NodeCycle.SetAttribute("Name", "Cycle_List");
-                FilePath.AppendChild(NodeCycle);
+                rootElement.AppendChild(NodeCycle);
 
                 XmlElement idField = xdoc.CreateElement("Field");
                 idField.SetAttribute("Name", "PlateID");
@@ -179,31 +179,31 @@ namespace Calleno.IPlugins
                 return;
 
             XmlDocument xdoc = new XmlDocument();
-            XmlElement FilePath = xdoc.CreateElement("CycleFile");
-            xdoc.AppendChild(FilePath);
+            XmlElement rootElement = xdoc.CreateElement("CycleFile");
+            xdoc.AppendChild(rootElement);
 
             for (int idx = 0; idx < sheetLabelList.Count; idx++)
             {
                 XmlElement NodeCycle = xdoc.CreateElement("Cycle");
                 NodeCycle.SetAttribute("Name", "Cycle_Label");
-                FilePath.AppendChild(NodeCycle);
+                rootElement.AppendChild(NodeCycle);
 
-                XmlElement idField = xdoc.CreateElement("Field");
-                idField.SetAttribute("Name", "LabelName");
-                idField.SetAttribute("Value", sheetLabelList[idx]);
-                NodeCycle.AppendChild(idField);
+                XmlElement labelNameField = xdoc.CreateElement("Field");
+                labelNameField.SetAttribute("Name", "LabelName");
+                labelNameField.SetAttribute("Value", sheetLabelList[idx]);
+                NodeCycle.AppendChild(labelNameField);
 
                 // Label positions are always written as 0,0; GetLabelLocationFromCycle later reads
                 // these X and Y fields.
-                XmlElement labelField = xdoc.CreateElement("Field");
-                labelField.SetAttribute("Name", "X");
-                labelField.SetAttribute("Value", "0");
-                NodeCycle.AppendChild(labelField);
+                XmlElement xField = xdoc.CreateElement("Field");
+                xField.SetAttribute("Name", "X");
+                xField.SetAttribute("Value", "0");
+                NodeCycle.AppendChild(xField);
 
-                XmlElement imageFiled = xdoc.CreateElement("Field");
-                imageFiled.SetAttribute("Name", "Y");
-                imageFiled.SetAttribute("Value", "0");
-                NodeCycle.AppendChild(imageFiled);
+                XmlElement yField = xdoc.CreateElement("Field");
+                yField.SetAttribute("Name", "Y");
+                yField.SetAttribute("Value", "0");
+                NodeCycle.AppendChild(yField);
             }
             string szDir = m_FileSyncer.GetFolderPath(
                                         szWorkIndex,
@@ -256,29 +256,29 @@ namespace Calleno.IPlugins
             // Zero or negative rows return 1 instead of dividing by zero.
             if (nLabelRow <= 0)
                 return 1;
-            int nLabelPageSize;
+            int nLabelPageCount;
             int LabelNumber = LabelList.Count;
             if (LabelNumber <= 0)
                 return 1;
             else
             {
-                nLabelPageSize = (LabelNumber - 1) / nLabelRow + 1;
-                return nLabelPageSize;
+                nLabelPageCount = (LabelNumber - 1) / nLabelRow + 1;
+                return nLabelPageCount;
             }
         }
         public int CalculateTotalPageNumber(int nPanelRow)
         {
             if (nPanelRow <= 0)
                 return 1;
-            int nPanelPageSize;
+            int nPanelPageCount;
             int PanelCount = GlobalVariable.PanelInfoList.Count;
             if (PanelCount <= 0)
                 return 1;
             else
             {
                 // Same rule as the label count, e.g. 7 panels at 3 rows give 3 pages, 6 give 2.
-                nPanelPageSize = (PanelCount - 1) / nPanelRow + 1;
-                return nPanelPageSize;
+                nPanelPageCount = (PanelCount - 1) / nPanelRow + 1;
+                return nPanelPageCount;
             }
         }
         /// <summary>
@@ -351,8 +351,8 @@ namespace Calleno.IPlugins
         /// <param name="XYLocation"></param>
         /// <param name="szWorkIndex"></param>
         /// <param name="szCycName"></param>
-        /// <param name="ChosenLabelFlag"></param>
-        public void GetLabelLocationFromCycle(ref double[] XYLocation, string szWorkIndex, string szCycName, int ChosenLabelFlag)
+        /// <param name="nChosenLabelNum"></param>
+        public void GetLabelLocationFromCycle(ref double[] XYLocation, string szWorkIndex, string szCycName, int nChosenLabelNum)
         {
             List<double> XList = new List<double>();
             List<double> YList = new List<double>();
@@ -373,26 +373,26 @@ namespace Calleno.IPlugins
                     string szContext = CheckXmlEncoding(szCycFile);
                     xdoc.LoadXml(szContext);
 
-                    XmlNodeList XList_ = xdoc.SelectNodes("CycleFile/Cycle/Field[@Name=\"X\"]");
-                    XmlNodeList YList_ = xdoc.SelectNodes("CycleFile/Cycle/Field[@Name=\"Y\"]");
-                    foreach (XmlNode node in XList_)
+                    XmlNodeList XNodes = xdoc.SelectNodes("CycleFile/Cycle/Field[@Name=\"X\"]");
+                    XmlNodeList YNodes = xdoc.SelectNodes("CycleFile/Cycle/Field[@Name=\"Y\"]");
+                    foreach (XmlNode node in XNodes)
                     {
                         XList.Add(double.Parse(node.Attributes["Value"].Value));
                     }
-                    foreach (XmlNode node in YList_)
+                    foreach (XmlNode node in YNodes)
                     {
                         YList.Add(double.Parse(node.Attributes["Value"].Value));
                     }
                     // Only the X count is checked; a file with fewer Y fields than X fields would
                     // throw and show the format error.
-                    if (ChosenLabelFlag > XList_.Count)
+                    if (nChosenLabelNum > XNodes.Count)
                     {
                         return;
                     }
                     else
                     {
-                        XYLocation[0] = XList[ChosenLabelFlag - 1];
-                        XYLocation[1] = YList[ChosenLabelFlag - 1];
+                        XYLocation[0] = XList[nChosenLabelNum - 1];
+                        XYLocation[1] = YList[nChosenLabelNum - 1];
                     }
                 }
                 catch (Exception)
@@ -468,14 +468,14 @@ namespace Calleno.IPlugins
         private string CheckXmlEncoding(string szFilePath)
         {
             StreamReader sr = new StreamReader(szFilePath);
-            string ss = sr.ReadToEnd();
+            string szContext = sr.ReadToEnd();
             sr.Close();
-            int index = ss.IndexOf("<CycleFile>", StringComparison.OrdinalIgnoreCase);
+            int index = szContext.IndexOf("<CycleFile>", StringComparison.OrdinalIgnoreCase);
             if (index >= 0)
             {
-                ss = ss.Substring(index);
+                szContext = szContext.Substring(index);
             }
-            return ss;
+            return szContext;
         }
         private void SetXmlInfoToList(string szFilePath,string szDefaultWorkIndex)
         {
