@@ -219,16 +219,16 @@ namespace CustomBackup
             return batchNode;
         }
        
-        private XmlElement createBackupElement( BackupLocation b,string ElementName)            
+        private XmlElement createBackupElement( BackupLocation backup,string ElementName)            
         {
             XmlElement nodeType = m_xdoc.CreateElement(ElementName);
 
             XmlElement nodePcLoc = m_xdoc.CreateElement(XMLPcLoc);
-            nodePcLoc.InnerText = b.PcLoc;
+            nodePcLoc.InnerText = backup.PcLoc;
             nodeType.AppendChild(nodePcLoc);
 
             XmlElement nodeCncLoc = m_xdoc.CreateElement(XMLCncLoc);
-            nodeCncLoc.InnerText = b.CncLoc;
+            nodeCncLoc.InnerText = backup.CncLoc;
             nodeType.AppendChild(nodeCncLoc);
             return nodeType;
         }

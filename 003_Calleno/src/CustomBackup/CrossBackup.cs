@@ -547,8 +547,8 @@ namespace CustomBackup
             for (int i = 0; i < nTimes; i++)
             {
                 // With 7 steps this gives 0, 14, 28, 42, 57, 71 and 85, followed by a final 100.
-                int p = (100*i/nTimes);
-                progressBox.Update(szShowMessage, p);
+                int nProgress = (100*i/nTimes);
+                progressBox.Update(szShowMessage, nProgress);
                 SystemSleep(nNormalInterval);
             }
             progressBox.Update(szShowMessage, 100);

@@ -13,7 +13,7 @@ namespace CustomBackup
         /// One shared event and result field, so only one transfer per instance may run at a time.
         /// </summary>
         private ManualResetEvent m_TransferEvent;
-        private TErrorCode m_bTransferResult;
+        private TErrorCode m_TransferResult;
 
         public PCNCFileSyncer()
         {
@@ -47,18 +47,18 @@ namespace CustomBackup
         void download_EventStopped(TErrorCode nErrorNum)
         {
             // Stored before Set so the waiting thread reads this transfer's result.
-            m_bTransferResult = nErrorNum;
+            m_TransferResult = nErrorNum;
             m_TransferEvent.Set();
         }
         void send_EventStopped(TErrorCode nErrorNum)
         {
-            m_bTransferResult = nErrorNum;
+            m_TransferResult = nErrorNum;
             m_TransferEvent.Set();
         }
 
         private bool CheckTransferResult()
         {
-            if (m_bTransferResult != TErrorCode.NoError)
+            if (m_TransferResult != TErrorCode.NoError)
             {
                 return false;
             }

@@ -255,7 +255,7 @@ namespace Calleno.IPlugins
            // The listing is read as fixed 536 byte records; trailing bytes short of a full record
            // are ignored.
            int nFileCount = nBufLen / 536;
-            RemoteFileInformation[] nFileInfo = new RemoteFileInformation[nFileCount];
+            RemoteFileInformation[] FilesInfo = new RemoteFileInformation[nFileCount];
 
             byte[] Rec_byte = new byte[536 * nFileCount];
             Marshal.Copy(buffer, Rec_byte, 0, Rec_byte.Length);
@@ -280,13 +280,13 @@ namespace Calleno.IPlugins
                 DateTime dateTime = StringToDateTime(ASCIIEncoding.ASCII.GetString(Rec_byte,
                     nStartByte, fileNameBound - nStartByte));
 
-                nFileInfo[FileIndex] = new RemoteFileInformation(szPath, sFileName, dateTime, nFileSize);
+                FilesInfo[FileIndex] = new RemoteFileInformation(szPath, sFileName, dateTime, nFileSize);
                 // Records are stepped by the fixed size, not by the length of the strings read.
                 startIndex += 536;
                 FileIndex++;
             }
 
-            return nFileInfo;
+            return FilesInfo;
         }
 
         /// <summary>

@@ -88,21 +88,21 @@ namespace Calleno.OpenCNC
 
         private List<string> separatePath(string szAllFilesList)
         {
-            List<string> ss = new List<string>();
+            List<string> paths = new List<string>();
 
             while (szAllFilesList.Length > 0)
             {
                 // Expects the list to end with ';'; one without a trailing ';' makes IndexOf
                 // return -1 and Substring throw. An empty list gives no paths.
                 int index = szAllFilesList.IndexOf(';');
-                ss.Add(szAllFilesList.Substring(0, index));
+                paths.Add(szAllFilesList.Substring(0, index));
                 if (index + 1 == szAllFilesList.Length)
                     break;
 
                 szAllFilesList = szAllFilesList.Substring(index + 1);                
             }
 
-            return ss;
+            return paths;
         }
 
         /// <summary>
