@@ -90,9 +90,8 @@ namespace Calleno.IPlugins
                         OnPanelPropertyUpdate();
                         OnPanelXmlUpdate();
                         SetLabelPrintFolder(currentDataTable);
-                        string szEmpty = "";
                         WoodWorkRecord.WorkFileStateChange(
-                            szEmpty,
+                            string.Empty,
                             GlobalVariable.PanelInfoList[iCurrentProcessPanel - 1].PlateID,
                             (WoodWorkRecord.RecordState)nPanelState);
                         break;

@@ -101,9 +101,8 @@ namespace Calleno.IPlugins
         {
             if (myModule != null)
             {
-                // The module is handed to the host as its screen, so it must derive from
-                // ScreenBase or the cast throws.
-                pluginscreen = (Calleno.MMICommon.ScreenBase)this.myModule;
+                // The module is handed to the host as its screen.
+                pluginscreen = this.myModule;
             }
         }
 

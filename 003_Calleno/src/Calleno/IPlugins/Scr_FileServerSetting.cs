@@ -89,8 +89,7 @@ namespace Calleno.IPlugins
         /// </summary>
         private void m_OCBrowser_OnEditorClose(object sender, OCBrowser.EditorCloseEventArgs e)
         {
-            string focusName;
-            switch (focusName = m_OCBrowser.FocusName)
+            switch (m_OCBrowser.FocusName)
             {
                 case @"ListInput_TotalServerAmount":
                     UpdateVisiblePropertyFromTotalServerNum();
@@ -218,14 +217,14 @@ namespace Calleno.IPlugins
         {
             const int maxSeverNum = 5;
             int totalNumInt = 1;
-            string inputNem = m_OCBrowser.ComponentProperty["ListInput_TotalServerAmount.Value"];
-            if (inputNem.Length == 0)
+            string szTotalServerAmount = m_OCBrowser.ComponentProperty["ListInput_TotalServerAmount.Value"];
+            if (szTotalServerAmount.Length == 0)
             {
                 totalNumInt = 1;
             }
             else
             {
-                totalNumInt = Int32.Parse(inputNem);
+                totalNumInt = Int32.Parse(szTotalServerAmount);
             }
             
             string visibleKeyWord = ".Visible";
