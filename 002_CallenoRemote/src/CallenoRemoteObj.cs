@@ -2322,7 +2322,7 @@ namespace Calleno.Remote
                     break;
                 default:
                     OffsetTitle = null;
-                    return -18; //ErrorCode.NotSuppport
+                    return (short)ErrorCode.NotSupported;
             }
             return 0;
         }
@@ -2330,10 +2330,9 @@ namespace Calleno.Remote
         public short GetToolOffsetCount(out short Count)
         {
             Count = ToolOffsetLength;
-            // -1 is the value ToolOffsetLength caches for unsupported machine types. -18 is
-            // ErrorCode.NotSupported.
+            // -1 is the value ToolOffsetLength caches for unsupported machine types.
             if (ToolOffsetLength == -1)
-                return -18; //ErrorCode.NotSuppport
+                return (short)ErrorCode.NotSupported;
             return 0;
         }
 
@@ -2349,7 +2348,7 @@ namespace Calleno.Remote
                 case "MILL":
                     return this.GetToolOffsetData(1, (short)(ToolOffsetLength - 1), out OffsetData);
                 default:
-                    return -18; //ErrorCode.NotSuppport
+                    return (short)ErrorCode.NotSupported;
             }
         }
 
@@ -2427,7 +2426,7 @@ namespace Calleno.Remote
                     }
                     return 0;
                 default:
-                    return -18; //ErrorCode.NotSuppport
+                    return (short)ErrorCode.NotSupported;
             }
         }
 
@@ -2515,7 +2514,7 @@ namespace Calleno.Remote
                     }
                     return 0;
                 default:
-                    return -18; //ErrorCode.NotSuppport
+                    return (short)ErrorCode.NotSupported;
             }
         }
 
