@@ -3823,23 +3823,23 @@ namespace Calleno.Remote
                     break;
                 case EAlarmClassID.Coordinate: //(0x0001)
                     ClassStr = "Coordinate";
-                    int tempID = AlarmContent.ObjectID;
+                    int nCoordObjectID = AlarmContent.ObjectID;
                     // For Coordinate and Motion alarms, object IDs 1 to 20 name an axis (1-based).
                     // 21 to 40 name program 1 to 20, so 23 becomes program 3. 41 to 50 name
                     // simulator 1 to 10. Anything else gets no object text.
-                    if (tempID < 21)
+                    if (nCoordObjectID < 21)
                     {
-                        ObjectStr = this.GetAxisNameFromID((Int32)(tempID)) + RemoteCnc.RemoteLookup(m_TCPClientLink, "MMI::Alarm::Axis");
+                        ObjectStr = this.GetAxisNameFromID(nCoordObjectID) + RemoteCnc.RemoteLookup(m_TCPClientLink, "MMI::Alarm::Axis");
                     }
-                    else if (tempID < 41)
+                    else if (nCoordObjectID < 41)
                     {
-                        tempID = tempID - 20;
-                        ObjectStr = RemoteCnc.RemoteLookup(m_TCPClientLink, "MMI::Alarm::The") + tempID.ToString() + RemoteCnc.RemoteLookup(m_TCPClientLink, "MMI::Alarm::NcProgram");
+                        nCoordObjectID = nCoordObjectID - 20;
+                        ObjectStr = RemoteCnc.RemoteLookup(m_TCPClientLink, "MMI::Alarm::The") + nCoordObjectID.ToString() + RemoteCnc.RemoteLookup(m_TCPClientLink, "MMI::Alarm::NcProgram");
                     }
                     else if (AlarmContent.ObjectID < 51)
                     {
-                        tempID = tempID - 40;
-                        ObjectStr = RemoteCnc.RemoteLookup(m_TCPClientLink, "MMI::Alarm::The") + tempID.ToString() + RemoteCnc.RemoteLookup(m_TCPClientLink, "MMI::Alarm::Simulator");
+                        nCoordObjectID = nCoordObjectID - 40;
+                        ObjectStr = RemoteCnc.RemoteLookup(m_TCPClientLink, "MMI::Alarm::The") + nCoordObjectID.ToString() + RemoteCnc.RemoteLookup(m_TCPClientLink, "MMI::Alarm::Simulator");
                     }
                     else
                     {
@@ -3851,20 +3851,20 @@ namespace Calleno.Remote
                     break;
                 case EAlarmClassID.Motion: //(0x0002) 
                     ClassStr = "Motion";
-                    int testID = AlarmContent.ObjectID;
-                    if (testID < 21)
+                    int nMotionObjectID = AlarmContent.ObjectID;
+                    if (nMotionObjectID < 21)
                     {
-                        ObjectStr = this.GetAxisNameFromID((Int32)(testID)) + RemoteCnc.RemoteLookup(m_TCPClientLink, "MMI::Alarm::Axis");
+                        ObjectStr = this.GetAxisNameFromID(nMotionObjectID) + RemoteCnc.RemoteLookup(m_TCPClientLink, "MMI::Alarm::Axis");
                     }
-                    else if (testID < 41)
+                    else if (nMotionObjectID < 41)
                     {
-                        testID = testID - 20;
-                        ObjectStr = RemoteCnc.RemoteLookup(m_TCPClientLink, "MMI::Alarm::The") + testID.ToString() + RemoteCnc.RemoteLookup(m_TCPClientLink, "MMI::Alarm::NcProgram");
+                        nMotionObjectID = nMotionObjectID - 20;
+                        ObjectStr = RemoteCnc.RemoteLookup(m_TCPClientLink, "MMI::Alarm::The") + nMotionObjectID.ToString() + RemoteCnc.RemoteLookup(m_TCPClientLink, "MMI::Alarm::NcProgram");
                     }
                     else if (AlarmContent.ObjectID < 51)
                     {
-                        testID = testID - 40;
-                        ObjectStr = RemoteCnc.RemoteLookup(m_TCPClientLink, "MMI::Alarm::The") + testID.ToString() + RemoteCnc.RemoteLookup(m_TCPClientLink, "MMI::Alarm::Simulator");
+                        nMotionObjectID = nMotionObjectID - 40;
+                        ObjectStr = RemoteCnc.RemoteLookup(m_TCPClientLink, "MMI::Alarm::The") + nMotionObjectID.ToString() + RemoteCnc.RemoteLookup(m_TCPClientLink, "MMI::Alarm::Simulator");
                     }
                     else
                     {
@@ -3920,15 +3920,12 @@ namespace Calleno.Remote
 
 
             //Translated alarm information.
-            String AlarmSrtr = "AlarmMsg::" + ClassStr + "::" + "ID=" + AlarmIDStr;
+            String AlarmMsgKey = "AlarmMsg::" + ClassStr + "::" + "ID=" + AlarmIDStr;
             // The result reads "Class  ID  " followed by the object text, the hint text, a space,
             // and the localized text found under "AlarmMsg::Class::ID=id".
-            String SSS = "";
-            SSS = ClassStr + "  " + AlarmIDStr + "  ";
-            ClassStr = SSS;
+            ClassStr = ClassStr + "  " + AlarmIDStr + "  ";
 
-            SSS = ObjectStr + AlarmContent.HintText + " " + RemoteCnc.RemoteLookup(m_TCPClientLink, AlarmSrtr);
-            ObjectStr = SSS;
+            ObjectStr = ObjectStr + AlarmContent.HintText + " " + RemoteCnc.RemoteLookup(m_TCPClientLink, AlarmMsgKey);
             return ClassStr + ObjectStr;
         }
 
