@@ -1654,16 +1654,16 @@ namespace Calleno.Remote
             MacroData = 0;
             if (isMacroNumberInRange(MacroNumber))
             {
-                Object getMacroNumberValue = GlobalVar.GetValue(m_TCPClientLink, MacroNumber);
+                Object macroValue = GlobalVar.GetValue(m_TCPClientLink, MacroNumber);
                 // A vacant variable returns 0 with MacroData 0, the same as a variable holding
                 // zero. An out-of-scope number returns -1 and also leaves MacroData at 0.
-                if (getMacroNumberValue.ToString().ToUpper().IndexOf("VACANT") >= 0)
+                if (macroValue.ToString().ToUpper().IndexOf("VACANT") >= 0)
                 {
                     MacroData = 0;
                 }
                 else
                 {
-                    MacroData = Convert.ToDouble(getMacroNumberValue);
+                    MacroData = Convert.ToDouble(macroValue);
                 }
                 return 0;
             }
@@ -2364,8 +2364,8 @@ namespace Calleno.Remote
             switch (MachineType.ToUpper())
             {
                 case "LATHE":
-                    int worldLength = ToolOffsetLength; //ex:15
-                    if (EndNumber > worldLength)
+                    int nLatheToolLength = ToolOffsetLength; //ex:15
+                    if (EndNumber > nLatheToolLength)
                     {
                         return (Int16)ErrorCode.ErrorDataAttribute;
                     }
@@ -2402,8 +2402,8 @@ namespace Calleno.Remote
                     return 0;
                 case "MILL":
 
-                    int worldLength2 = ToolOffsetLength;
-                    if (EndNumber > worldLength2)
+                    int nMillToolLength = ToolOffsetLength;
+                    if (EndNumber > nMillToolLength)
                     {
                         return (Int16)ErrorCode.ErrorDataAttribute;
                     }
@@ -2882,12 +2882,12 @@ namespace Calleno.Remote
             // The reply is split on '|' and the first field is dropped. Each remaining field
             // becomes a one-element row, so "x|a|b" gives rows ["a"] and ["b"]. An empty reply
             // gives no rows.
-            String[] Temp = szRet.Split('|');
-            Files = new String[Temp.Length - 1][];
-            for (int i = 1; i < Temp.Length; i++)
+            String[] Fields = szRet.Split('|');
+            Files = new String[Fields.Length - 1][];
+            for (int i = 1; i < Fields.Length; i++)
             {
                 Files[i - 1] = new String[1];
-                Files[i - 1][0] = Temp[i];
+                Files[i - 1][0] = Fields[i];
             }
 
             return (int)ErrorCode.NormalTermination;
@@ -2922,11 +2922,11 @@ namespace Calleno.Remote
             for (int nUSBIndex = 0; nUSBIndex < CallenoRemoteObj.USB_Count; nUSBIndex++)
             {
                 Boolean bResult = false;
-                String strFilePath = RemoteCnc.GetCncDirFiles(m_TCPClientLink, this.getUSBPath(nUSBIndex));
+                String strFileList = RemoteCnc.GetCncDirFiles(m_TCPClientLink, this.getUSBPath(nUSBIndex));
 
                 // A disk counts as present when its listing is not empty. A null listing throws
                 // here.
-                if (!strFilePath.Equals(""))
+                if (!strFileList.Equals(""))
                     bResult = true;
                 this.isUSBExist[nUSBIndex] = bResult;
             }
@@ -3198,22 +3198,22 @@ namespace Calleno.Remote
             // returns ErrorDataAttribute; the library result is not checked and 0 is always
             // returned.
             int nLength = units.Length;
-            TUnitBurnin[] newArray = new TUnitBurnin[nLength];
+            TUnitBurnin[] burnInUnits = new TUnitBurnin[nLength];
             for (int i = 0; i < nLength; i++)
             {
-                newArray[i] = new TUnitBurnin();
+                burnInUnits[i] = new TUnitBurnin();
             }
 
             for (int i = 0; i < units.Length; i++)
             {
-                newArray[i].nModuleNo = units[i].nModuleNo;
-                newArray[i].nUnitNo = units[i].nUnitNo;
-                newArray[i].nUnitVer = units[i].nUnitVer;
-                newArray[i].nModuleVer = units[i].nModuleVer;
-                newArray[i].lpszFullFilename = units[i].lpszFullFilename;
+                burnInUnits[i].nModuleNo = units[i].nModuleNo;
+                burnInUnits[i].nUnitNo = units[i].nUnitNo;
+                burnInUnits[i].nUnitVer = units[i].nUnitVer;
+                burnInUnits[i].nModuleVer = units[i].nModuleVer;
+                burnInUnits[i].lpszFullFilename = units[i].lpszFullFilename;
             }
 
-            RemoteCnc.FileBurnIn(this.m_TCPClientLink, nStationID, newArray, ref bAlarm);
+            RemoteCnc.FileBurnIn(this.m_TCPClientLink, nStationID, burnInUnits, ref bAlarm);
             return 0;
         }
 
@@ -4075,8 +4075,8 @@ namespace Calleno.Remote
 
             // The server counts as WinCE when its System directory starts with "\DiskC", compared
             // case-insensitively. An empty or null directory name returns ErrorNoOut.
-            var c = cncSystemDirs.ToUpper().StartsWith("\\DISKC");
-            if (c)
+            var bOnDiskC = cncSystemDirs.ToUpper().StartsWith("\\DISKC");
+            if (bOnDiskC)
             {
                 result = true;
             }
