@@ -854,7 +854,7 @@ namespace Calleno.Remote
         /// <returns></returns>
         public short GetDiskFreeSpace(string DiskPath, out long DiskFreeSpace)
         {
-            DiskFreeSpace = (long)0;
+            DiskFreeSpace = 0;
             try
             {
                 DiskFreeSpace = RemoteCnc.GetDiskFreeSpace(m_TCPClientLink, DiskPath);
@@ -1182,7 +1182,7 @@ namespace Calleno.Remote
             // Scaled with the single RESOLUTION value, not the per-axis decimal points used for
             // reading. The cast truncates toward zero: 12.5 at 3 places sends 12500, and 1.0005
             // sends 1000.
-            State.NcPutRelativePosition(m_TCPClientLink, AxisNo, (int)((Double)Position * Math.Pow(10, (Double)(this.DecPoint))));
+            State.NcPutRelativePosition(m_TCPClientLink, AxisNo, (int)(Position * Math.Pow(10, (Double)(this.DecPoint))));
 
             return 0;
         }
@@ -1371,7 +1371,7 @@ namespace Calleno.Remote
                 else if (nCoordID >= 2 && nCoordID <= 7)
                     coordNameList[nCoordID - StartNumber] = "G5" + (2 + nCoordID).ToString();
                 else if(nCoordID <= 101 )
-                    coordNameList[nCoordID - StartNumber] = "G54P" + ((int)(nCoordID - 1)).ToString();
+                    coordNameList[nCoordID - StartNumber] = "G54P" + (nCoordID - 1).ToString();
             }
             return coordNameList;
         }
@@ -1537,7 +1537,7 @@ namespace Calleno.Remote
                 {
                     // Writes the MPGShift variable at 1881 + axis ID for every enabled axis. There
                     // is no frame for this ID.
-                    SystemVar.PutValue(m_TCPClientLink, (int)ESystemVariable.VAR, (int)(1881 + EnableAxisMappingID[axesInde]), (object)Convert.ToDouble(WorkCoord[axesInde]));
+                    SystemVar.PutValue(m_TCPClientLink, (int)ESystemVariable.VAR, 1881 + EnableAxisMappingID[axesInde], (object)Convert.ToDouble(WorkCoord[axesInde]));
                 }
             }
             else
