@@ -1580,10 +1580,10 @@ namespace Calleno.Remote
                 {
                     macroNumberList.Add(i);
 
-                    double tmp = 0;
-                    this.GetMacroData(i, out tmp);
+                    double macroValue = 0;
+                    this.GetMacroData(i, out macroValue);
 
-                    macroDataList.Add(tmp);
+                    macroDataList.Add(macroValue);
                 }
             }
 
